@@ -18,6 +18,7 @@ namespace b
 	using System.Security.Permissions;
 	using System.Security.Policy;
 	using System.Threading;
+	using APF;
 
 
 	internal unsafe partial class Module1
@@ -45,52 +46,42 @@ namespace b
 		[FixedAddressValueType]
 		internal static delegate*<void>* __onexitend_app_domain;
 
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="")]
+		[DllImport("msvcr80.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="__CxxQueryExceptionSize")]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern int __CxxQueryExceptionSize();
 
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="")]
+		[DllImport("msvcr80.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="__CxxDetectRethrow")]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern int __CxxDetectRethrow(void * p0);
 
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="")]
+		[DllImport("msvcr80.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="__CxxUnregisterExceptionObject")]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void __CxxUnregisterExceptionObject(void * p0, int p1);
 
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="")]
-		[MethodImpl(MethodImplOptions.Unmanaged)]
-		[SuppressUnmanagedCodeSecurity]
-		public static extern void delete(void * p0);
-
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="")]
+		[DllImport("msvcr80.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="__CxxExceptionFilter")]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern int __CxxExceptionFilter(void * p0, void * p1, int p2, void * p3);
 
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="")]
+		[DllImport("msvcr80.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="__CxxRegisterExceptionObject")]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern int __CxxRegisterExceptionObject(void * p0, void * p1);
 
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="")]
-		[MethodImpl(MethodImplOptions.Unmanaged)]
-		[SuppressUnmanagedCodeSecurity]
-		public static extern void * @new(uint p0);
-
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.ThisCall, EntryPoint="")]
+		[DllImport("cncs232.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall, EntryPoint="?LockBuffer@cSurface@@QAEPAEXZ")]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern byte * SurfaceLockBuffer(cSurface * p0);
 
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.ThisCall, EntryPoint="")]
+		[DllImport("cncs232.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall, EntryPoint="?UnlockBuffer@cSurface@@QAEXPAE@Z")]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void SurfaceUnlockBuffer(cSurface * p0, byte * p1);
 
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.ThisCall, EntryPoint="")]
+		[DllImport("cncs232.dll", SetLastError=true, CallingConvention=CallingConvention.ThisCall, EntryPoint="?GetPixel@cSurface@@QBEKHH@Z")]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern uint SurfaceGetPixel(cSurface * p0, int p1, int p2);
@@ -99,7 +90,7 @@ namespace b
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void * _getFiberPtrId();
 
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="")]
+		[DllImport("msvcr80.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="_amsg_exit")]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void _amsg_exit(int p0);
@@ -108,45 +99,47 @@ namespace b
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void __security_init_cookie();
 
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.StdCall, EntryPoint="")]
+		[DllImport("kernel32.dll", SetLastError=true, CallingConvention=CallingConvention.StdCall, EntryPoint="Sleep")]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void Sleep(uint p0);
 
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="")]
+		[DllImport("msvcm80.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="ThrowModuleLoadException")]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void ThrowModuleLoadException(String p0, Exception p1);
 
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="")]
+		[DllImport("msvcm80.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="ThrowModuleLoadException")]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void ThrowModuleLoadException(String p0);
 
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="")]
+		[DllImport("msvcm80.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="ModuleLoadHook")]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void ModuleLoadHook();
 
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="")]
+		[DllImport("msvcm80.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="ThrowNestedModuleLoadException")]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void ThrowNestedModuleLoadException(Exception p0, Exception p1);
 
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="")]
+		[DllImport("msvcm80.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="RegisterModuleUninitializer")]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void RegisterModuleUninitializer(EventHandler p0);
 
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="")]
+		[DllImport("msvcr80.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="_cexit")]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern void _cexit();
 
-		[DllImport("", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="")]
+		[DllImport("msvcr80.dll", SetLastError=true, CallingConvention=CallingConvention.Cdecl, EntryPoint="__FrameUnwindFilter")]
 		[MethodImpl(MethodImplOptions.Unmanaged)]
 		[SuppressUnmanagedCodeSecurity]
 		public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
+
+		internal static short bh;
 
 		internal static void GetObjInfos(mv * mV, tagEDATA_V1 * edPtr, sbyte * ObjName, sbyte * ObjAuthor, sbyte * ObjCopyright, sbyte * ObjComment, sbyte * ObjHttp)
 		{
@@ -549,6 +542,12 @@ namespace b
 				DestroyThreadWrap(p3, (uint)1);
 			}
 			return 0;
+		}
+		internal static Wrap * ds(Wrap * e)
+		{
+			AllocWorldHandle((c *)e);
+			SetWorld((c *)e, new PFO());
+			return e;
 		}
 		internal static void * DestroyWorldWrap(Wrap * e, uint i)
 		{

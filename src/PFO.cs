@@ -26,6 +26,17 @@ namespace APF
 		private bool mLastLoadOK;
 
         string agim4w;
+
+		public PFO()
+		{
+			this.mLandTypes = new List<string>();
+			this.mMaps = new SortedList<ushort, cMap>();
+			this.mProfiles = new SortedList<ushort, cProfile>();
+			this.mUnits = new SortedList<ushort, cUnit>();
+			this.mTransitions = new SortedList<ushort, cTransition>();
+			this.mStrengthBrushes = new SortedList<ushort, cStrengthBrush>();
+			AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(this.CurrentDomain_AssemblyResolveEventHandler);
+		}
 		
 		public PFO Me
 		{

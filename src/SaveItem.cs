@@ -115,7 +115,7 @@ namespace APF
 							{
 								do
 								{
-									node = lAllMaps.Values[num2].NodeAt((int)x, (int)y);
+									node = lAllMaps.Values[num2].NodeAt(x, y);
 									short num;
 									short num3 = num = 0;
 									if (0 <= Convert.ToInt16(node.UnitObstaclesHere.Count - 1))
@@ -180,7 +180,7 @@ namespace APF
 					{
 						do
 						{
-							Node node = lMap.NodeAt((int)x, (int)y);
+							Node node = lMap.NodeAt(x, y);
 							short num;
 							short num2 = num = 0;
 							if (0 <= Convert.ToInt16(node.UnitObstaclesHere.Count - 1))

@@ -210,6 +210,11 @@ namespace APF
 			this.mForm.Close();
 		}
 		
+		private void help_Clicked(object sender, EventArgs e)
+		{
+			MessageBox.Show(this.mForm, "Put the object into a frame, then use its actions to build a world of Maps, Profiles and Units, and its conditions to test a Unit's path.", this.mForm.Text);
+		}
+
 		private void cancel_Clicked(object sender, EventArgs e)
 		{
 			this.ttimer.Stop();

@@ -115,6 +115,10 @@ public abstract class cUnit : object
             get;
             set;
         }
+        public abstract cPFO SetPFO
+        {
+            set;
+        }
         public abstract void CacheStrengths();
         public abstract float GetStrengthAt(ref short p0, ref short p1, ref cMap p2);
     }

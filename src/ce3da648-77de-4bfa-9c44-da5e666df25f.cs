@@ -11,6 +11,29 @@ public sealed partial class StrengthBrush : cStrengthBrush
     private cPFO mPFO;
     private bool mLastLoadedOK;
 
+    public StrengthBrush(ref cPFO lPFO, ushort lKey, string lName, string lImageFile)
+    {
+        mPFO = lPFO;
+        mKey = lKey;
+        mName = "";
+        if (FreeName(lName))
+        {
+            mName = lName;
+        }
+        if (lImageFile != "")
+        {
+            try
+            {
+                mBitmap = new Bitmap(lImageFile);
+                mLastLoadedOK = true;
+            }
+            catch (Exception)
+            {
+                mLastLoadedOK = false;
+            }
+        }
+    }
+
     private bool FreeName(string lName)
     {
         bool Return;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using b;
 
 [Serializable()]
 public class Node : object, ICloneable

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using APF;
 
 public sealed class AStar
 {
@@ -1050,7 +1051,7 @@ public sealed class AStar
         Map tMap = null;
         tMap = (Map)mPFO.Maps[A.MapKey];
 
-        if (LOSFailMode == Profile.eLOSFailing.Strict && B.X >= 0 && B.X < tMap.GetSize().Width && B.Y >= 0 && B.Y < tMap.GetSize().Height && start.X >= 0 && start.X < tMap.GetSize().Width && start.Y >= 0 && start.Y < tMap.GetSize().Height)
+        if (LOSFailMode == Profile.eLOSFailing.Off && B.X >= 0 && B.X < tMap.GetSize().Width && B.Y >= 0 && B.Y < tMap.GetSize().Height && start.X >= 0 && start.X < tMap.GetSize().Width && start.Y >= 0 && start.Y < tMap.GetSize().Height)
         {
             return B;
         }
@@ -1750,7 +1751,7 @@ public sealed class AStar
                 Result.FailedReason.StartingObstacle = true;
             }
         }
-        if (Result.FailedReason.NoProfileLoaded == false && Result.FailedReason.NoDestination == false && Result.FailedReason.NoStart == false && tProfile.OnFailDoWhat == Profile.eOnFailDo.PathNotFound)
+        if (Result.FailedReason.NoProfileLoaded == false && Result.FailedReason.NoDestination == false && Result.FailedReason.NoStart == false && tProfile.OnFailDoWhat == Profile.eOnFailDo.NoPath)
         {
             cMap tEndMapBase = mPFO.Maps[lDestination.MapKey];
             Map endMap = CChild(ref tEndMapBase);
@@ -1928,7 +1929,7 @@ public sealed class AStar
                             {
                                 Result.FailedReason.ForcedPercentOfDirectDistanceExceeded = true;
                             }
-                            if (pathsTried.Count > 0 && Convert.ToSingle(pathsTried.Count + 1) > tProfile.FailAfterSearchPercentage * (double)tSearchArea / 100d)
+                            if (tProfile.FailAfterSearchPercentage > 0 && pathsTried.Count > 0 && Convert.ToSingle(pathsTried.Count + 1) > tProfile.FailAfterSearchPercentage * (double)tSearchArea / 100d)
                             {
                                 if (pathsTried.Count > 0)
                                 {
@@ -1983,7 +1984,7 @@ public sealed class AStar
                         }
                         if (Result.FailedReason.PathNotFound == true)
                         {
-                            if (tProfile.OnFailDoWhat == Profile.eOnFailDo.PathNotFound)
+                            if (tProfile.OnFailDoWhat == Profile.eOnFailDo.NoPath)
                             {
                                 cMap tEndMapBase = mPFO.Maps[lDestination.MapKey];
                                 Map tEndMap = CChild(ref tEndMapBase);
@@ -2081,7 +2082,7 @@ public sealed class AStar
                                 }
                             }
 
-                            if (tProfile.FailLineOfSightMode != Profile.eLOSFailing.Strict)
+                            if (tProfile.FailLineOfSightMode != Profile.eLOSFailing.Off)
                             {
                                 Profile.eLOSFailing tLOSMode = tProfile.FailLineOfSightMode;
                                 Rectangle tSightOffset = tProfile.SizeNOffset;
@@ -2095,7 +2096,7 @@ public sealed class AStar
                                 short tRandomX = tRandomNode.LocationSquare.X;
                                 short tRandomY = tRandomNode.LocationSquare.Y;
                                 float stepCost = (float)(WeightAt(ref tRandomX, ref tRandomY, ref tLandAffinitys, ref tLandStrengthModifiers, ref tStartMap, ref lUnit, true, false) * (double)tStepFactor);
-                                if (thisNode.GetState(tTransit) == Node.eState.None)
+                                if (thisNode.GetState(tTransit) == Node.eState.Clean)
                                 {
                                     thisNode.SetG(tTransit, Convert.ToInt32(Convert.ToSingle(Current.GetG(tTransit)) + stepCost));
                                     thisNode.LastLoneDirtyG = (short)((int)stepCost);
@@ -2147,7 +2148,7 @@ public sealed class AStar
                 } while (tOpen[tOpen.Length - 1].Count > 0);
             }
 
-            if (tProfile.OnFailDoWhat == Profile.eOnFailDo.PathNotFound)
+            if (tProfile.OnFailDoWhat == Profile.eOnFailDo.NoPath)
             {
                 if (pathsTried[pathsTried.Count - 1] != lDestination)
                 {

@@ -242,6 +242,18 @@ public sealed partial class Profile : cProfile
 	private bool mExcludeUnitsAndPathsForInitialWeight = false;	
 	private bool mGuaranteed = false;
 
+	public Profile(ref cPFO lPFO, uint lKey, string lName)
+	{
+		mPFO = lPFO;
+		mKey = Convert.ToUInt16(lKey);
+		mSizeNOffset = new System.Drawing.Rectangle(0, 0, 1, 1);
+		mName = "";
+		if (FreeName(lName))
+		{
+			mName = lName;
+		}
+	}
+
 	private bool FreeName(string lName)
 	{
 		if (lName == "")

@@ -21,6 +21,17 @@ public sealed partial class Transition : cTransition, IEquatable<Transition>, IC
 	private System.Collections.Generic.List<Transition> mIsCached = new System.Collections.Generic.List<Transition>();
 	private System.Collections.Generic.List<ushort> mCache = new System.Collections.Generic.List<ushort>();
 
+	public Transition(ref cPFO lPFO, ushort lKey, string lName)
+	{
+		mPFO = lPFO;
+		mKey = lKey;
+		mName = "";
+		if (FreeName(lName))
+		{
+			mName = lName;
+		}
+	}
+
 	private bool FreeName(string lName)
 	{
 		if (lName == "")

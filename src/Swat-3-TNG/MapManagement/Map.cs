@@ -36,6 +36,19 @@ namespace APF
             }
         }
 
+        public Map(ref cPFO lPFO, uint lKey, Size lSize, string lName, string lLandType, float lLandStrength)
+        {
+            mPFO = lPFO;
+            mKey = Convert.ToUInt16(lKey);
+            mMap = new List<List<Node>>();
+            mName = "";
+            if (FreeName(lName))
+            {
+                mName = lName;
+            }
+            SetSize(lLandType, lLandStrength, lSize);
+        }
+
         public sealed override Size GetSize()
         {
             return mSize;
@@ -553,6 +566,72 @@ namespace APF
         {
             get { return mLastPNGExportOK; }
             set { mLastPNGExportOK = value; }
+        }
+
+        public override void ExportPNG(string fileName, List<Color> landTypeColours, float fullStrength)
+        {
+            try
+            {
+                using (Bitmap bm = new Bitmap(mSize.Width, mSize.Height, PixelFormat.Format32bppArgb))
+                {
+                    for (short y = 0; y <= Convert.ToInt16(mSize.Height - 1); y++)
+                    {
+                        for (short x = 0; x <= Convert.ToInt16(mSize.Width - 1); x++)
+                        {
+                            Node n = mMap[x][y];
+                            if (n.LandType == -1)
+                            {
+                                bm.SetPixel(x, y, Color.Transparent);
+                            }
+                            else
+                            {
+                                int alpha = Convert.ToInt32(Math.Max(0f, Math.Min(255f, n.LandTypeStrength / fullStrength * 255f)));
+                                bm.SetPixel(x, y, Color.FromArgb(alpha, landTypeColours[n.LandType]));
+                            }
+                        }
+                    }
+                    bm.Save(fileName, ImageFormat.Png);
+                }
+                mLastPNGExportOK = true;
+            }
+            catch (Exception)
+            {
+                mLastPNGExportOK = false;
+            }
+        }
+
+        public override void ImportPNG(string fileName, SortedList<short, Color> landTypeColours, float fullStrength)
+        {
+            try
+            {
+                using (Bitmap bm = new Bitmap(fileName))
+                {
+                    SetSize("", float.Epsilon, bm.Size);
+                    for (short y = 0; y <= Convert.ToInt16(mSize.Height - 1); y++)
+                    {
+                        for (short x = 0; x <= Convert.ToInt16(mSize.Width - 1); x++)
+                        {
+                            Color pixel = bm.GetPixel(x, y);
+                            short landType = -1;
+                            foreach (KeyValuePair<short, Color> entry in landTypeColours)
+                            {
+                                if (entry.Value.R == pixel.R && entry.Value.G == pixel.G && entry.Value.B == pixel.B)
+                                {
+                                    landType = entry.Key;
+                                    break;
+                                }
+                            }
+                            mMap[x][y].LandType = landType;
+                            mMap[x][y].LandTypeStrength = pixel.A / 255f * fullStrength;
+                        }
+                    }
+                }
+                mLastPNGImportOK = true;
+            }
+            catch (Exception)
+            {
+                mLastPNGImportOK = false;
+            }
         }
 
         private  bool FreeName(string lName)
