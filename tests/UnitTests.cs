@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using APF;
+using Xunit;
+
+public class UnitTests
+{
+	static void AssertWalk(List<Point> points, Point start, Point end, bool diagonal)
+	{
+		Assert.Equal(start, points[0]);
+		Assert.Equal(end, points[points.Count - 1]);
+		for (int i = 1; i < points.Count; i++)
+		{
+			int dx = Math.Abs(points[i].X - points[i - 1].X);
+			int dy = Math.Abs(points[i].Y - points[i - 1].Y);
+			Assert.True(diagonal ? Math.Max(dx, dy) == 1 : dx + dy == 1, "step " + points[i - 1] + " -> " + points[i]);
+		}
+	}
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void PathGoesRoundAWallTheProfileHasNoAffinityFor(bool diagonal)
+	{
+		using (RunObject run = new RunObject())
+		{
+			Worlds.GrassMap(run.World, 10, 10, diagonal);
+			Worlds.Paint(run.World, 0, 5, 0, 6, 9, "Wall");
+			Unit unit = Worlds.AddUnit(run.World, 0, 0, new Point(1, 1), new Point(8, 1));
+			AStarPath path = unit.FindPath(null);
+			Assert.True(path.SuccessfulPath);
+			Assert.Same(path, unit.Path);
+			List<Point> points = Worlds.Points(path);
+			AssertWalk(points, new Point(1, 1), new Point(8, 1), diagonal);
+			Assert.Contains(new Point(5, 9), points);
+			Assert.DoesNotContain(points, p => p.X == 5 && p.Y < 9);
+		}
+	}
+}
+
+public class UnitFailTests
+{
+	[Fact]
+	public void FailReasonsAUserMeets()
+	{
+		using (RunObject run = new RunObject())
+		{
+			Worlds.GrassMap(run.World, 10, 10, false);
+			Worlds.Paint(run.World, 0, 5, 0, 6, 10, "Wall");
+
+			AStarPath noProfile = Worlds.AddUnit(run.World, 0, -1, new Point(1, 1), new Point(3, 1)).FindPath(null);
+			Assert.True(noProfile.FailedReason.NoProfileLoaded);
+			Assert.Equal(0, noProfile.Count);
+
+			AStarPath outOfRange = Worlds.AddUnit(run.World, 1, 0, new Point(20, 1), new Point(3, 1)).FindPath(null);
+			Assert.True(outOfRange.FailedReason.StartingOutOfRange);
+			Assert.False(outOfRange.SuccessfulPath);
+
+			AStarPath onWall = Worlds.AddUnit(run.World, 2, 0, new Point(5, 1), new Point(3, 1)).FindPath(null);
+			Assert.True(onWall.FailedReason.StartingObstacle);
+			Assert.Equal(new[] { new Point(5, 1) }, Worlds.Points(onWall));
+		}
+	}
+
+	[Theory]
+	[InlineData(Profile.eOnFailDo.NoPath, 1, 1)]
+	[InlineData(Profile.eOnFailDo.Closest, 4, 1)]
+	[InlineData(Profile.eOnFailDo.Furthest, 4, 9)]
+	public void WalledOffDestination(Profile.eOnFailDo onFail, int endX, int endY)
+	{
+		using (RunObject run = new RunObject())
+		{
+			Profile profile = Worlds.GrassMap(run.World, 10, 10, false);
+			profile.OnFailDoWhat = onFail;
+			Worlds.Paint(run.World, 0, 5, 0, 6, 10, "Wall");
+			AStarPath path = Worlds.AddUnit(run.World, 0, 0, new Point(1, 1), new Point(8, 1)).FindPath(null);
+			Assert.False(path.SuccessfulPath);
+			Assert.True(path.FailedReason.PathNotFound);
+			List<Point> points = Worlds.Points(path);
+			Assert.Equal(new Point(1, 1), points[0]);
+			Assert.Equal(new Point(endX, endY), points[points.Count - 1]);
+		}
+	}
+}
+
+public class UnitObstacleTests
+{
+	[Fact]
+	public void ABlockingSelfObstacleIsWalkedRound()
+	{
+		using (RunObject run = new RunObject())
+		{
+			Worlds.GrassMap(run.World, 10, 10, false);
+			Unit blocker = Worlds.AddUnit(run.World, 1, 0, new Point(5, 1), new Point(5, 1));
+			blocker.SelfObstacle.IsOn = true;
+			blocker.SelfObstacle.LandType = (short)run.World.LandTypes.IndexOf("Wall");
+			blocker.SetUnitObstaclesAndPathObstacles(false);
+			Unit unit = Worlds.AddUnit(run.World, 0, 0, new Point(1, 1), new Point(8, 1));
+			List<Point> points = Worlds.Points(unit.FindPath(null));
+			Assert.Equal(new Point(8, 1), points[points.Count - 1]);
+			Assert.DoesNotContain(new Point(5, 1), points);
+		}
+	}
+
+	[Fact]
+	public void APassableAddedSelfObstacleCostsMore()
+	{
+		using (RunObject run = new RunObject())
+		{
+			Worlds.GrassMap(run.World, 10, 10, false);
+			Unit unit = Worlds.AddUnit(run.World, 0, 0, new Point(1, 1), new Point(8, 1));
+			Map map = (Map)run.World.Maps[0];
+			Assert.True(unit.FindPath(null).SuccessfulPath);
+			int plainCost = map.NodeAt(8, 1).GetG(0);
+
+			cPFO cworld = run.World;
+			Profile wide = new Profile(ref cworld, 1, "Column");
+			run.World.Profiles.Add(1, wide);
+			wide.SizeNOffset = new Rectangle(0, 0, 1, 10);
+			Unit column = Worlds.AddUnit(run.World, 1, 1, new Point(5, 0), new Point(5, 0));
+			run.World.LandTypes.Add("Mud");
+			((Profile)run.World.Profiles[0]).LandAffinity(100, false, 1f, Worlds.All, "Mud");
+			column.SelfObstacle.IsOn = true;
+			column.SelfObstacle.AddNotOverride = true;
+			column.SelfObstacle.LandType = (short)run.World.LandTypes.IndexOf("Mud");
+			column.SetUnitObstaclesAndPathObstacles(false);
+			List<Point> points = Worlds.Points(unit.FindPath(null));
+			Assert.Equal(new Point(8, 1), points[points.Count - 1]);
+			Assert.True(map.NodeAt(8, 1).GetG(0) > plainCost);
+		}
+	}
+
+	[Theory]
+	[InlineData(0, false)]
+	[InlineData(1, true)]
+	public void AFoundPathIsAvoidedByEqualPriorityOnly(ushort priority, bool crosses)
+	{
+		using (RunObject run = new RunObject())
+		{
+			Worlds.GrassMap(run.World, 10, 10, false);
+			Unit first = Worlds.AddUnit(run.World, 0, 0, new Point(1, 1), new Point(8, 1));
+			first.PathedObstacle.IsOn = true;
+			first.PathedObstacle.LandType = (short)run.World.LandTypes.IndexOf("Wall");
+			List<Point> firstPath = Worlds.Points(first.FindPath(null));
+			Unit second = Worlds.AddUnit(run.World, 1, 0, new Point(4, 0), new Point(4, 3));
+			second.PathedObstacle.Priority = priority;
+			List<Point> points = Worlds.Points(second.FindPath(null));
+			Assert.Equal(new Point(4, 3), points[points.Count - 1]);
+			Assert.Equal(crosses, points.Exists(p => firstPath.Contains(p)));
+		}
+	}
+
+	[Fact]
+	public void WaypointsAreVisitedInOrder()
+	{
+		using (RunObject run = new RunObject())
+		{
+			Worlds.GrassMap(run.World, 10, 10, false);
+			Unit unit = Worlds.AddUnit(run.World, 0, 0, new Point(1, 1), new Point(1, 8));
+			AStarPath path = unit.FindPath(new List<PointMap> { new PointMap(8, 4, 0) });
+			Assert.True(path.SuccessfulPath);
+			List<Point> points = Worlds.Points(path);
+			Assert.Equal(new Point(1, 8), points[points.Count - 1]);
+			Assert.Contains(new Point(8, 4), points);
+		}
+	}
+
+	[Fact]
+	public void TwoMapsJoinedByATransitionPair()
+	{
+		using (RunObject run = new RunObject())
+		{
+			Worlds.GrassMap(run.World, 10, 10, false);
+			cPFO cworld = run.World;
+			run.World.Maps.Add(1, new Map(ref cworld, 1, new Size(10, 10), "Map1", "Grass", 1f));
+			Transition there = new Transition(ref cworld, 0, "There");
+			there.Location = new PointMap(8, 1, 0);
+			run.World.Transitions.Add(0, there);
+			Transition back = new Transition(ref cworld, 1, "Back");
+			back.Location = new PointMap(2, 2, 1);
+			run.World.Transitions.Add(1, back);
+			Unit unit = Worlds.AddUnit(run.World, 0, 0, new Point(1, 1), new Point(6, 6));
+			unit.Destination = new PointMap(6, 6, 1);
+			AStarPath path = unit.FindPath(null);
+			Assert.True(path.SuccessfulPath);
+			Assert.True(path.CrossedMaps);
+			Assert.Equal(new List<ushort> { 0, 1 }, path.UsedTransitions);
+			PointMap end = path.Item((short)(path.Count - 1));
+			Assert.Equal(new PointMap(6, 6, 1), end);
+		}
+	}
+}
