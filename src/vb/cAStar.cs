@@ -493,10 +493,10 @@ public sealed class AStar
                                 }
                                 break;
                             case 1:
-                                tX = Convert.ToInt16(lSizeNOffset.Width + (lParentSquare.X - 1 + lSizeNOffset.X));
-                                tY = Convert.ToInt16(lSizeNOffset.Height + (lParentSquare.Y + lSizeNOffset.Y));
-                                tWidth = Convert.ToInt16(lSizeNOffset.X + (lParentSquare.X - 1));
-                                tHeight = Convert.ToInt16(lSizeNOffset.Y + lParentSquare.Y);
+                                tX = Convert.ToInt16(lSizeNOffset.X + lParentSquare.X);
+                                tY = Convert.ToInt16(lSizeNOffset.Y + (lParentSquare.Y - 1));
+                                tWidth = Convert.ToInt16(lSizeNOffset.Width + (lParentSquare.X + lSizeNOffset.X));
+                                tHeight = Convert.ToInt16(lSizeNOffset.Height + (lParentSquare.Y - 1 + lSizeNOffset.Y));
                                 tSize = hMap.GetSize();
                                 tFirst = ConvertWrapCoordinates(tX, tY, tSize);
                                 if (WeightAt(ref tFirst, ref lLandAffinitys, ref lLandStrengthModifiers, ref hMap, ref lUnit, includeUnits, resetCache) == 255d)
@@ -515,10 +515,10 @@ public sealed class AStar
                         switch (xDifference)
                         {
                             case -1:
-                                tX = Convert.ToInt16(lSizeNOffset.X + lParentSquare.X);
-                                tY = Convert.ToInt16(lSizeNOffset.Y + (lParentSquare.Y - 1));
-                                tWidth = Convert.ToInt16(lSizeNOffset.Width + (lParentSquare.X + lSizeNOffset.X));
-                                tHeight = Convert.ToInt16(lSizeNOffset.Height + (lParentSquare.Y - 1 + lSizeNOffset.Y));
+                                tX = Convert.ToInt16(lSizeNOffset.Width + (lParentSquare.X - 1 + lSizeNOffset.X));
+                                tY = Convert.ToInt16(lSizeNOffset.Height + (lParentSquare.Y + lSizeNOffset.Y));
+                                tWidth = Convert.ToInt16(lSizeNOffset.X + (lParentSquare.X - 1));
+                                tHeight = Convert.ToInt16(lSizeNOffset.Y + lParentSquare.Y);
                                 tSize = hMap.GetSize();
                                 tFirst = ConvertWrapCoordinates(tX, tY, tSize);
                                 if (WeightAt(ref tFirst, ref lLandAffinitys, ref lLandStrengthModifiers, ref hMap, ref lUnit, includeUnits, resetCache) == 255d)
@@ -1918,6 +1918,10 @@ public sealed class AStar
                         }
 
                         Current = tStartMap.NodeAt(selected.Value);
+                        if (Result.FailedReason.NoDestination == false && pathsTried.Count > 0 && pathsTried[pathsTried.Count - 1] == lDestination)
+                        {
+                            break;
+                        }
 
                         if (Result.FailedReason.NoProfileLoaded == false && tProfile.FailAfter > 0 && Current.GetStepNumber(tTransit) + 1 > tProfile.FailAfter)
                         {
@@ -1942,10 +1946,6 @@ public sealed class AStar
                             }
                         }
 
-                        if (Result.FailedReason.NoDestination == false && pathsTried.Count > 0 && pathsTried[pathsTried.Count - 1] == lDestination)
-                        {
-                            break;
-                        }
                         if (Result.FailedReason.ForcedMaxStepsExceeded == false && Result.FailedReason.ForcedPercentOfDirectDistanceExceeded == false && Result.FailedReason.ForcedPercentOfMapAreaSearchedExceeded == false)
                         {
                             pathsTried.Add(selected.Value);

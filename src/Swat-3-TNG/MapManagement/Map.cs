@@ -238,11 +238,11 @@ namespace APF
                     bm.RotateFlip(RotateFlipType.Rotate180FlipX);
                 }
 
-                for (y = Convert.ToInt16(pFrom.Y); y <= Convert.ToInt16(pTo.Y); y += v)
+                for (y = Convert.ToInt16(pFrom.Y); y * v <= Convert.ToInt16(pTo.Y) * v; y += v)
                 {
                     if ((y >= 0) & (y <= (mSize.Height - 1)))
                     {
-                        for (x = Convert.ToInt16(pFrom.X); x <= Convert.ToInt16(pTo.X); x += u)
+                        for (x = Convert.ToInt16(pFrom.X); x * u <= Convert.ToInt16(pTo.X) * u; x += u)
                         {
                             if ((x >= 0) & (x <= (mSize.Width - 1)))
                             {
@@ -288,11 +288,11 @@ namespace APF
                 Bitmap bm = new Bitmap(mSize.Width, mSize.Height);
                 Graphics.FromImage(bm).FillRectangle(pgb, zoneToFill);
 
-                for (y = Convert.ToInt16(pFrom.Y); y <= Convert.ToInt16(pTo.Y); y += v)
+                for (y = Convert.ToInt16(pFrom.Y); y * v <= Convert.ToInt16(pTo.Y) * v; y += v)
                 {
                     if ((y >= 0) & (y <= (mSize.Height - 1)))
                     {
-                        for (x = Convert.ToInt16(pFrom.X); x <= Convert.ToInt16(pTo.X); x += u)
+                        for (x = Convert.ToInt16(pFrom.X); x * u <= Convert.ToInt16(pTo.X) * u; x += u)
                         {
                             if ((x >= 0) & (x <= (mSize.Width - 1)))
                             {
@@ -339,11 +339,11 @@ namespace APF
                 Graphics.FromImage(bm).Clear(Color.Green);
                 Graphics.FromImage(bm).FillRectangle(pgb, zoneToFill);
 
-                for (y = Convert.ToInt16(pFrom.Y); y <= Convert.ToInt16(pTo.Y); y += v)
+                for (y = Convert.ToInt16(pFrom.Y); y * v <= Convert.ToInt16(pTo.Y) * v; y += v)
                 {
                     if ((y >= 0) & (y <= (mSize.Height - 1)))
                     {
-                        for (x = Convert.ToInt16(pFrom.X); x <= Convert.ToInt16(pTo.X); x += u)
+                        for (x = Convert.ToInt16(pFrom.X); x * u <= Convert.ToInt16(pTo.X) * u; x += u)
                         {
                             if ((x >= 0) & (x <= (mSize.Width - 1)))
                             {
@@ -377,11 +377,11 @@ namespace APF
                 zoneToFill.Width--;
                 zoneToFill.Height--;
                 
-                for (y = Convert.ToInt16(pFrom.Y); y <= Convert.ToInt16(pTo.Y); y += v)
+                for (y = Convert.ToInt16(pFrom.Y); y * v <= Convert.ToInt16(pTo.Y) * v; y += v)
                 {
                     if ((y >= 0) & (y <= (mSize.Height - 1)))
                     {
-                        for (x = Convert.ToInt16(pFrom.X); x <= Convert.ToInt16(pTo.X); x += u)
+                        for (x = Convert.ToInt16(pFrom.X); x * u <= Convert.ToInt16(pTo.X) * u; x += u)
                         {
                             if ((x >= 0) & (x <= (mSize.Width - 1)))
                             {
@@ -411,11 +411,11 @@ namespace APF
 
             if (!DonePaint)
             {
-                for (x = Convert.ToInt16(pFrom.X); x <= Convert.ToInt16(pTo.X); x += u)
+                for (x = Convert.ToInt16(pFrom.X); x * u <= Convert.ToInt16(pTo.X) * u; x += u)
                 {
                     if ((x >= 0) & (x <= (mSize.Width - 1)))
                     {
-                        for (y = Convert.ToInt16(pFrom.Y); y <= Convert.ToInt16(pTo.Y); y += v)
+                        for (y = Convert.ToInt16(pFrom.Y); y * v <= Convert.ToInt16(pTo.Y) * v; y += v)
                         {
                             if ((y >= 0) & (y <= (mSize.Height - 1)))
                             {
@@ -473,11 +473,11 @@ namespace APF
             copiedNodes = new List<List<Node>>();
 
             short x;
-            for (x = Convert.ToInt16(pFrom.X); x <= Convert.ToInt16(toPoint.X); x += v)
+            for (x = Convert.ToInt16(pFrom.X); x * v <= Convert.ToInt16(toPoint.X) * v; x += v)
             {
                 copiedNodes.Add(new List<Node>());
 
-                for (y = Convert.ToInt16(pFrom.Y); y <= Convert.ToInt16(toPoint.Y); y += u)
+                for (y = Convert.ToInt16(pFrom.Y); y * u <= Convert.ToInt16(toPoint.Y) * u; y += u)
                 {
                     copiedNodes[copiedNodes.Count - 1].Add((Node)NodeAt(x, y).Clone());
 
@@ -511,12 +511,12 @@ namespace APF
             }
 
             short x;
-            for (x = Convert.ToInt16(groupTo.X); x <= Convert.ToInt16(groupTo.Width - 1); x += v)
+            for (x = Convert.ToInt16(groupTo.X); x * v <= Convert.ToInt16(groupTo.Width - 1) * v; x += v)
             {
                 if (x >= 0 & x <= (mSize.Width - 1))
                 {
                     short y;
-                    for (y = Convert.ToInt16(groupTo.Y); y <= Convert.ToInt16(groupTo.Height - 1); y += u)
+                    for (y = Convert.ToInt16(groupTo.Y); y * u <= Convert.ToInt16(groupTo.Height - 1) * u; y += u)
                     {
                         if (y >= 0 & y <= mSize.Height - 1)
                         {
