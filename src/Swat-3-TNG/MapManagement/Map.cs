@@ -385,8 +385,8 @@ namespace APF
                         {
                             if ((x >= 0) & (x <= (mSize.Width - 1)))
                             {
-                                float iy = Convert.ToSingle(Convert.ToDouble(y) / Convert.ToSingle(zoneToFill.Height));
-                                float ix = Convert.ToSingle(Convert.ToDouble(x) / Convert.ToSingle(zoneToFill.Width));
+                                float iy = Convert.ToSingle(Convert.ToDouble(y - zoneToFill.Y) / Convert.ToSingle(zoneToFill.Height));
+                                float ix = Convert.ToSingle(Convert.ToDouble(x - zoneToFill.X) / Convert.ToSingle(zoneToFill.Width));
                                 StrengthToSet = lStrengthBrush.StrengthAt(ref ix, ref iy, ref Weakest, ref Strongest);
                                 if ((StrengthToSet >= MinThreshold) & (StrengthToSet <= MaxThreshold))
                                 {
