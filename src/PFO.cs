@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.InteropServices;
 
 namespace APF
@@ -226,6 +229,171 @@ namespace APF
 			}
 		}
 		
+		public void Save(string file, SaveItem item)
+		{
+			try
+			{
+				using (FileStream stream = new FileStream(file, FileMode.Create))
+				{
+					new BinaryFormatter().Serialize(stream, item);
+				}
+				this.mLastSaveOK = true;
+			}
+			catch (Exception)
+			{
+				this.mLastSaveOK = false;
+			}
+			this.SetPFOOf(item.Item);
+			if (item.UnitsToReset != null)
+			{
+				foreach (ushort key in item.UnitsToReset)
+				{
+					this.mUnits[key].SetUnitObstaclesAndPathObstacles(false);
+				}
+			}
+		}
+
+		public void Load(string file)
+		{
+			SaveItem item;
+			try
+			{
+				using (FileStream stream = new FileStream(file, FileMode.Open))
+				{
+					item = (SaveItem)new BinaryFormatter().Deserialize(stream);
+				}
+				this.mLastLoadOK = true;
+			}
+			catch (Exception)
+			{
+				this.mLastLoadOK = false;
+				return;
+			}
+			List<object> items = new List<object>();
+			if (item.ItemType == SaveItem.eItemType.PFO)
+			{
+				PFO world = (PFO)item.Item;
+				this.mLandTypes = world.LandTypes;
+				this.mMaps = world.Maps;
+				this.mProfiles = world.Profiles;
+				this.mUnits = world.Units;
+				this.mTransitions = world.Transitions;
+				this.mStrengthBrushes = world.StrengthBrushes;
+				items.AddRange(this.mUnits.Values);
+			}
+			else if (item.Item is IDictionary)
+			{
+				foreach (object one in ((IDictionary)item.Item).Values)
+				{
+					items.Add(one);
+				}
+			}
+			else
+			{
+				items.Add(item.Item);
+			}
+			this.SetPFOOf(item.Item);
+			List<short> landTypes = new List<short>();
+			if (item.LandTypes != null)
+			{
+				foreach (string landType in item.LandTypes)
+				{
+					if (!this.mLandTypes.Contains(landType))
+					{
+						this.mLandTypes.Add(landType);
+					}
+					landTypes.Add(Convert.ToInt16(this.mLandTypes.IndexOf(landType)));
+				}
+			}
+			foreach (object one in items)
+			{
+				if (one is Map)
+				{
+					Map map = (Map)one;
+					this.mMaps[map.Key] = map;
+					System.Drawing.Size size = map.GetSize();
+					for (short y = 0; y <= Convert.ToInt16(size.Height - 1); y++)
+					{
+						for (short x = 0; x <= Convert.ToInt16(size.Width - 1); x++)
+						{
+							Node node = map.NodeAt(x, y);
+							if (node.LandType != -1)
+							{
+								node.LandType = landTypes[node.LandType];
+							}
+						}
+					}
+				}
+				else if (one is Profile)
+				{
+					this.mProfiles[((Profile)one).Key] = (Profile)one;
+				}
+				else if (one is Transition)
+				{
+					this.mTransitions[((Transition)one).Key] = (Transition)one;
+				}
+				else if (one is StrengthBrush)
+				{
+					this.mStrengthBrushes[((StrengthBrush)one).Key] = (StrengthBrush)one;
+				}
+				else if (one is Unit)
+				{
+					Unit unit = (Unit)one;
+					this.mUnits[unit.Key] = unit;
+					if (item.LandTypes != null && unit.SelfObstacle.LandType != -1)
+					{
+						unit.SelfObstacle.LandType = landTypes[unit.SelfObstacle.LandType];
+					}
+					if (item.LandTypes != null && unit.PathedObstacle.LandType != -1)
+					{
+						unit.PathedObstacle.LandType = landTypes[unit.PathedObstacle.LandType];
+					}
+					unit.SetUnitObstaclesAndPathObstacles(false);
+				}
+			}
+		}
+
+		private void SetPFOOf(object item)
+		{
+			if (item is PFO)
+			{
+				PFO world = (PFO)item;
+				this.SetPFOOf(world.Maps);
+				this.SetPFOOf(world.Profiles);
+				this.SetPFOOf(world.Units);
+				this.SetPFOOf(world.Transitions);
+				this.SetPFOOf(world.StrengthBrushes);
+			}
+			else if (item is IDictionary)
+			{
+				foreach (object one in ((IDictionary)item).Values)
+				{
+					this.SetPFOOf(one);
+				}
+			}
+			else if (item is Map)
+			{
+				((Map)item).SetPFO = this;
+			}
+			else if (item is Profile)
+			{
+				((Profile)item).SetPFO = this;
+			}
+			else if (item is Transition)
+			{
+				((Transition)item).SetPFO = this;
+			}
+			else if (item is StrengthBrush)
+			{
+				((StrengthBrush)item).SetPFO = this;
+			}
+			else if (item is Unit)
+			{
+				((Unit)item).SetPFO = this;
+				((Unit)item).SelfObstacle.SetPFO = this;
+			}
+		}
+
         public Assembly CurrentDomain_AssemblyResolveEventHandler(object sender, ResolveEventArgs args)
         {
             Assembly result = null;
