@@ -152,12 +152,27 @@ namespace b
 
 		internal static int CreateObject(mv * mV, LO * loPtr, tagEDATA_V1 * edPtr)
 		{
+			Boolean ok = ShowSetup(edPtr);
 			uint SV = (uint)(*(int*)((IntPtr)edPtr + 20));
 			if (SV != (uint)0)
 			{
 				DestroySetupWrap((SetupWrap *)SV, (uint)1);
+				*(int*)((IntPtr)edPtr + 20) = 0;
+			}
+			if (ok)
+			{
+				return 0;
 			}
 			return -1;
+		}
+		internal static Boolean ShowSetup(tagEDATA_V1 * edPtr)
+		{
+			SetupWrap * p1 = (SetupWrap *)@new((uint)4);
+			AllocSetupHandle((d *)p1);
+			SetSetup((d *)p1, new SetupForm());
+			*(int*)((IntPtr)edPtr + 20) = (int)p1;
+			GetSetup((d *)p1).mForm.ShowDialog();
+			return GetSetup((d *)p1).okClicked;
 		}
 		internal static void * DestroySetupWrap(SetupWrap * e, uint i)
 		{
@@ -171,10 +186,16 @@ namespace b
 
 		internal static int EditObject(mv * mV, OI * oiPtr, LO * loPtr, tagEDATA_V1 * edPtr)
 		{
+			Boolean ok = ShowSetup(edPtr);
 			uint SV = (uint)(*(int*)((IntPtr)edPtr + 20));
 			if (SV != (uint)0)
 			{
 				DestroySetupWrap((SetupWrap *)SV, (uint)1);
+				*(int*)((IntPtr)edPtr + 20) = 0;
+			}
+			if (ok)
+			{
+				return 1;
 			}
 			return 0;
 		}
@@ -380,6 +401,30 @@ namespace b
 
 		internal static void GetParameterString(mv * mV, short code, paramExt * pExt, sbyte * pDest, short size)
 		{
+		}
+
+		[DebuggerStepThrough]
+		internal static d * AllocSetupHandle(d * e)
+		{
+			IntPtr p = (IntPtr)GCHandle.Alloc(null);
+			*(int*)e = (int)p.ToPointer();
+			return e;
+		}
+
+		[DebuggerStepThrough]
+		internal static d * SetSetup(d * e, SetupForm t)
+		{
+			IntPtr p = (IntPtr)(*(int*)e);
+			GCHandle h = GCHandle.FromIntPtr(p);
+			h.Target = t;
+			return e;
+		}
+
+		internal static SetupForm GetSetup(d * e)
+		{
+			IntPtr p = (IntPtr)(*(int*)e);
+			GCHandle h = GCHandle.FromIntPtr(p);
+			return (SetupForm)h.Target;
 		}
 
 		[DebuggerStepThrough]
