@@ -462,6 +462,28 @@ namespace b
 			return 0;
 		}
 
+		internal static int UnitSeparateThreadPathFind(tagRDATA * rdPtr, int param1, int param2)
+		{
+			ThreadWrap * p2 = (ThreadWrap *)(*(int*)((IntPtr)rdPtr + 364));
+			if (p2 != null)
+			{
+				GetThread((f *)p2).Join();
+				DestroyThreadWrap(p2, (uint)1);
+				*(int*)((IntPtr)rdPtr + 364) = 0;
+			}
+			PFO world = GetWorld((c *)*(int*)((IntPtr)rdPtr + 360));
+			if (!world.Units.ContainsKey((ushort)param1))
+			{
+				return 0;
+			}
+			Thread t = new Thread(new ThreadStart(new ThreadReady(null, (Unit)world.Units[(ushort)param1], rdPtr).FindPath));
+			ThreadWrap * p1 = (ThreadWrap *)@new((uint)4);
+			SetThread(AllocThreadHandle((f *)p1), t);
+			*(int*)((IntPtr)rdPtr + 364) = (int)p1;
+			t.Start();
+			return 1;
+		}
+
 		internal static PFO PeekWorld(c * e)
 		{
 			IntPtr p = (IntPtr)(*(int*)e);

@@ -28,5 +28,10 @@ namespace APF
 			this.mUnit = lUnit;
 			this.mrdPtr = lrdPtr;
 		}
+
+		public void FindPath()
+		{
+			this.mUnit.FindPath(this.mWayPoints, !this.mWithinZone.IsEmpty, this.mWithinZone);
+		}
 	}
 }

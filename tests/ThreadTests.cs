@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Threading;
+using APF;
+using b;
+using Xunit;
+
+public unsafe class ThreadTests
+{
+	[Fact]
+	public void APathFoundOnASeparateThreadIsTheUnitsPath()
+	{
+		using (RunObject run = new RunObject())
+		{
+			Worlds.GrassMap(run.World, 30, 30, true);
+			Worlds.Paint(run.World, 0, 15, 0, 16, 28, "Wall");
+			Unit unit = Worlds.AddUnit(run.World, 4, 0, new Point(1, 1), new Point(28, 1));
+			List<Point> expected = Worlds.Points(unit.FindPath(null));
+
+			Assert.Equal(0, Module1.UnitSeparateThreadPathFind(run.rdPtr, 9, 0));
+			Assert.Equal(0, Module1.UnitSeparateThreadPathFindDone(run.rdPtr, 0, 0));
+			Assert.Equal(1, Module1.UnitSeparateThreadPathFind(run.rdPtr, 4, 0));
+			int polls = 0;
+			while (Module1.UnitSeparateThreadPathFindDone(run.rdPtr, 0, 0) == 0)
+			{
+				Thread.Sleep(5);
+				Assert.True(++polls < 2000);
+			}
+			Assert.Equal(expected, Worlds.Points(unit.Path));
+		}
+	}
+}
