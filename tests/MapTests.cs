@@ -51,6 +51,7 @@ public class MapTests
 				}
 				cPFO world = run.World;
 				brush = new StrengthBrush(ref world, 0, "Brush", file);
+				System.IO.File.Delete(file);
 			}
 			map.SetZone(from, to, "Wall", gradient, 1f, 5f, 0f, 0f, 1000f, false, false, ref brush);
 			float[,] strengths = new float[8, 8];
