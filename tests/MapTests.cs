@@ -42,13 +42,7 @@ public class MapTests
 			StrengthBrush brush = null;
 			if (gradient == Map.eGradient.Brush)
 			{
-				string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "apf-brush-" + Guid.NewGuid() + ".png");
-				using (Bitmap picture = new Bitmap(2, 1))
-				{
-					picture.SetPixel(0, 0, Color.Black);
-					picture.SetPixel(1, 0, Color.White);
-					picture.Save(file, System.Drawing.Imaging.ImageFormat.Png);
-				}
+				string file = Worlds.BrushPicture();
 				cPFO world = run.World;
 				brush = new StrengthBrush(ref world, 0, "Brush", file);
 				System.IO.File.Delete(file);

@@ -61,13 +61,7 @@ public class WorldTests
 	[Fact]
 	public void StrengthBrushReadsItsPictureAndRotateFlipRecachesUnits()
 	{
-		string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "apf-brush-" + Guid.NewGuid() + ".png");
-		using (Bitmap picture = new Bitmap(2, 1))
-		{
-			picture.SetPixel(0, 0, Color.Black);
-			picture.SetPixel(1, 0, Color.White);
-			picture.Save(file, System.Drawing.Imaging.ImageFormat.Png);
-		}
+		string file = Worlds.BrushPicture();
 		using (RunObject run = new RunObject())
 		{
 			Profile profile = Worlds.GrassMap(run.World, 4, 4, false);

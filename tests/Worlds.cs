@@ -36,6 +36,19 @@ public static class Worlds
 		return unit;
 	}
 
+	// A 2 x 1 picture for a strength brush: black on the left, white on the right.
+	public static string BrushPicture()
+	{
+		string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "apf-brush-" + System.Guid.NewGuid() + ".png");
+		using (Bitmap picture = new Bitmap(2, 1))
+		{
+			picture.SetPixel(0, 0, Color.Black);
+			picture.SetPixel(1, 0, Color.White);
+			picture.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+		}
+		return file;
+	}
+
 	public static List<Point> Points(AStarPath path)
 	{
 		List<Point> points = new List<Point>();
