@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.InteropServices;
 
@@ -260,7 +261,7 @@ namespace APF
 			{
 				using (FileStream stream = new FileStream(file, FileMode.Open))
 				{
-					item = (SaveItem)new BinaryFormatter().Deserialize(stream);
+					item = (SaveItem)new BinaryFormatter { Binder = new WorldBinder() }.Deserialize(stream);
 				}
 				this.mLastLoadOK = true;
 			}
@@ -412,5 +413,50 @@ namespace APF
         }
 
 		
+		// Binds only what a saved world holds: this program's own types, primitives, strings, generic collections
+		// and System.Drawing's values, so that a file naming any other type stops before that type is made.
+		private sealed class WorldBinder : SerializationBinder
+		{
+			public override Type BindToType(string lAssemblyName, string lTypeName)
+			{
+				Type type = Type.GetType(lTypeName + ", " + lAssemblyName, WorldBinder.WorldAssembly, null, false);
+				if (type == null || !WorldBinder.Allowed(type))
+				{
+					throw new SerializationException("Not a type of a saved world: " + lTypeName);
+				}
+				return type;
+			}
+
+			private static Assembly WorldAssembly(AssemblyName lName)
+			{
+				foreach (Type one in new Type[] { typeof(PFO), typeof(object), typeof(SortedList<,>), typeof(System.Drawing.Point) })
+				{
+					if (one.Assembly.GetName().Name == lName.Name)
+					{
+						return one.Assembly;
+					}
+				}
+				return null;
+			}
+
+			private static bool Allowed(Type lType)
+			{
+				if (lType.IsArray)
+				{
+					return WorldBinder.Allowed(lType.GetElementType());
+				}
+				if (lType.IsGenericType)
+				{
+					foreach (Type one in lType.GetGenericArguments())
+					{
+						if (!WorldBinder.Allowed(one))
+						{
+							return false;
+						}
+					}
+				}
+				return lType.Assembly == typeof(PFO).Assembly || lType.IsPrimitive || lType == typeof(string) || lType.Namespace == "System.Collections.Generic" || lType.Namespace == "System.Drawing";
+			}
+		}
 	}
 }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using APF;
 using b;
 using Xunit;
@@ -75,13 +77,34 @@ public unsafe class SaveLoadTests
 		}
 	}
 
+	[Serializable]
+	public class NotAWorld
+	{
+		public static bool Made;
+
+		[OnDeserialized]
+		void Deserialized(StreamingContext lContext)
+		{
+			Made = true;
+		}
+	}
+
 	[Fact]
-	public void LoadingAMissingFileGivesWorldLoadOKZero()
+	public void LoadingAMissingFileOrOneOfAnotherTypeGivesWorldLoadOKZero()
 	{
 		using (RunObject run = new RunObject())
 		{
 			run.World.Load(NewFile());
 			Assert.Equal(0, Module1.WorldLoadOK(run.rdPtr, 0, 0));
+			string file = NewFile();
+			using (FileStream stream = new FileStream(file, FileMode.Create))
+			{
+				new BinaryFormatter().Serialize(stream, new NotAWorld());
+			}
+			run.World.Load(file);
+			File.Delete(file);
+			Assert.Equal(0, Module1.WorldLoadOK(run.rdPtr, 0, 0));
+			Assert.False(NotAWorld.Made);
 		}
 	}
 }
