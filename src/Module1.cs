@@ -585,6 +585,15 @@ namespace b
 		internal static short DestroyRunObject(tagRDATA * rdPtr, int fast)
 		{
 			Boolean p1 = true;
+			uint SV = (uint)(*(int*)((IntPtr)rdPtr + 364));
+			if (SV != (uint)0)
+			{
+				if (GetThread((f *)SV).IsAlive == p1)
+				{
+					GetThread((f *)*(int*)((IntPtr)rdPtr + 364)).Abort();
+					GetThread((f *)*(int*)((IntPtr)rdPtr + 364)).Join();
+				}
+			}
 			GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Units.Clear();
 			GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Profiles.Clear();
 			GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Maps.Clear();
@@ -594,14 +603,6 @@ namespace b
 			if (p2 != null)
 			{
 				DestroyWorldWrap(p2, (uint)1);
-			}
-			uint SV = (uint)(*(int*)((IntPtr)rdPtr + 364));
-			if (SV != (uint)0)
-			{
-				if (GetThread((f *)SV).IsAlive == p1)
-				{
-					GetThread((f *)*(int*)((IntPtr)rdPtr + 364)).Abort();
-				}
 			}
 			ThreadWrap * p3 = (ThreadWrap *)(*(int*)((IntPtr)rdPtr + 364));
 			if (p3 != null)

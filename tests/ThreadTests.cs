@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Threading;
@@ -28,5 +29,19 @@ public unsafe class ThreadTests
 			}
 			Assert.Equal(expected, Worlds.Points(unit.Path));
 		}
+	}
+
+	[Fact]
+	public void DestroyingTheRunObjectEndsARunningPathFindFirst()
+	{
+		RunObject run = new RunObject();
+		Worlds.GrassMap(run.World, 200, 200, true);
+		Worlds.Paint(run.World, 0, 190, 190, 200, 191, "Wall");
+		Worlds.Paint(run.World, 0, 190, 190, 191, 200, "Wall");
+		Worlds.AddUnit(run.World, 0, 0, new Point(1, 1), new Point(195, 195));
+		Assert.Equal(1, Module1.UnitSeparateThreadPathFind(run.rdPtr, 0, 0));
+		Thread search = Module1.GetThread((f*)*(int*)((IntPtr)run.rdPtr + 364));
+		run.Dispose();
+		Assert.False(search.IsAlive);
 	}
 }
