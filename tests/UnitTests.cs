@@ -190,4 +190,37 @@ public class UnitObstacleTests
 			Assert.Equal(new PointMap(6, 6, 1), end);
 		}
 	}
+
+	// A walk of 164 squares of weight 200 costs 65600; a pair waiting 10 steps at each end costs 8800.
+	// A walk of 7 squares of weight 100 costs 1400; a pair waiting 200 steps at each end costs 80400.
+	[Theory]
+	[InlineData(167, 2f, 10, true)]
+	[InlineData(10, 1f, 200, false)]
+	public void GuaranteedTransitionsAreTakenOnlyWhenCheaperThanTheWalk(int width, float strength, short steps, bool taken)
+	{
+		using (RunObject run = new RunObject())
+		{
+			Worlds.GrassMap(run.World, width, 3, false).GuaranteedTransitions = true;
+			Map map = (Map)run.World.Maps[0];
+			for (short x = 0; x < width; x++)
+			{
+				for (short y = 0; y < 3; y++)
+				{
+					map.NodeAt(x, y).LandTypeStrength = strength;
+				}
+			}
+			cPFO cworld = run.World;
+			for (ushort key = 0; key < 2; key++)
+			{
+				Transition end = new Transition(ref cworld, key, "End" + key);
+				end.Location = new PointMap((short)(key == 0 ? 2 : width - 3), 1, 0);
+				end.Steps = steps;
+				run.World.Transitions.Add(key, end);
+			}
+			Unit unit = Worlds.AddUnit(run.World, 0, 0, new Point(1, 1), new Point(width - 2, 1));
+			AStarPath path = unit.FindPath(null);
+			Assert.True(path.SuccessfulPath);
+			Assert.Equal(taken, path.UsesTransitions);
+		}
+	}
 }

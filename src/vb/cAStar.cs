@@ -1239,8 +1239,8 @@ public sealed class AStar
                 CleanMap(ref dbm, ref tNoKeys);
                 pathsTried.Clear();
                 A.IsCached.Add(B);
-                A.Cache.Add(Math.Min(ushort.MaxValue, (ushort)newmap));
-                return Math.Min(ushort.MaxValue, (ushort)newmap);
+                A.Cache.Add((ushort)Math.Min(ushort.MaxValue, newmap));
+                return (ushort)Math.Min(ushort.MaxValue, newmap);
             }
             else if (A.FakeWaypoint == true)
             {
@@ -1258,8 +1258,8 @@ public sealed class AStar
                 CleanMap(ref dbm, ref tNoKeys);
                 pathsTried.Clear();
                 A.IsCached.Add(B);
-                A.Cache.Add(Math.Min(ushort.MaxValue, (ushort)newmap));
-                return Math.Min(ushort.MaxValue, (ushort)newmap);
+                A.Cache.Add((ushort)Math.Min(ushort.MaxValue, newmap));
+                return (ushort)Math.Min(ushort.MaxValue, newmap);
             }
             else
             {
@@ -1283,7 +1283,7 @@ public sealed class AStar
         else
         {
             int tDirtyG = ((Map)mPFO.Maps[lTransition.Location.MapKey]).NodeAt(lTransition.Location).LastLoneDirtyG;
-            return Math.Min((short)32767, (short)(lTransition.Steps * tDirtyG));
+            return (short)Math.Min(32767, lTransition.Steps * tDirtyG);
         }
     }
 
