@@ -97,6 +97,20 @@ public class MapTests
 	}
 
 	[Fact]
+	public void AReversedLinearZoneIsTheForwardZoneMirrored()
+	{
+		float[,] forwards = Zone(Map.eGradient.Linear, new Point(2, 1), new Point(7, 6));
+		float[,] reversed = Zone(Map.eGradient.Linear, new Point(7, 6), new Point(2, 1));
+		for (int x = 2; x <= 6; x++)
+		{
+			for (int y = 1; y <= 5; y++)
+			{
+				Assert.True(forwards[8 - x, 6 - y] == reversed[x, y], x + "," + y);
+			}
+		}
+	}
+
+	[Fact]
 	public void CopiedNodesPasteElsewhereAndCutLeavesTheNewSpace()
 	{
 		using (RunObject run = new RunObject())

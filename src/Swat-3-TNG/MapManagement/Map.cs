@@ -228,16 +228,6 @@ namespace APF
                 Bitmap bm = new Bitmap(mSize.Width, mSize.Height);
                 Graphics.FromImage(bm).FillRectangle(lgb, zoneToFill);
 
-                if (u == -1)
-                {
-                    bm.RotateFlip(RotateFlipType.RotateNoneFlipX);
-                }
-
-                if (v == -1)
-                {
-                    bm.RotateFlip(RotateFlipType.Rotate180FlipX);
-                }
-
                 for (y = Convert.ToInt16(pFrom.Y); y * v <= Convert.ToInt16(pTo.Y) * v; y += v)
                 {
                     if ((y >= 0) & (y <= (mSize.Height - 1)))
@@ -246,8 +236,9 @@ namespace APF
                         {
                             if ((x >= 0) & (x <= (mSize.Width - 1)))
                             {
-                                Color pixel2 =bm.GetPixel(x, y);
-                                Color pixel =bm.GetPixel(x, y);
+                                //a reversed zone reads its gradient mirrored within the zone
+                                Color pixel2 =bm.GetPixel(u == -1 ? zoneToFill.Left + zoneToFill.Right - 1 - x : x, v == -1 ? zoneToFill.Top + zoneToFill.Bottom - 1 - y : y);
+                                Color pixel =bm.GetPixel(u == -1 ? zoneToFill.Left + zoneToFill.Right - 1 - x : x, v == -1 ? zoneToFill.Top + zoneToFill.Bottom - 1 - y : y);
                                 double Mutual = (1 - (pixel.B / 255d)) * Weakest;
                                 StrengthToSet = Convert.ToSingle((pixel2.B / 255d) * Strongest + Mutual);
                                 if ((StrengthToSet >= MinThreshold) & (StrengthToSet <= MaxThreshold))
