@@ -191,6 +191,21 @@ public class UnitObstacleTests
 		}
 	}
 
+	[Fact]
+	public void AClearedPathKeepsNothingOfItsOldPoints()
+	{
+		AStarPath path = new AStarPath();
+		path.Add(new PointMap(1, 1, 0), 3, 2, new PointMap(0, 0, 0));
+		path.Add(new PointMap(2, 2, 1), 3, 2, new PointMap(0, 0, 0));
+		path.Clear();
+		path.Add(new PointMap(5, 5, 0), -1, -1, new PointMap(5, 5, 0));
+		Assert.Equal(1, path.Count);
+		Assert.Equal(-1, path.TransitionAtItem(0));
+		Assert.Equal(-1, path.WaypointAtItem(0));
+		Assert.Equal(new PointMap(5, 5, 0), path.LOSStartItem(0));
+		Assert.False(path.CrossedMaps);
+	}
+
 	// A walk of 164 squares of weight 200 costs 65600; a pair waiting 10 steps at each end costs 8800.
 	// A walk of 7 squares of weight 100 costs 1400; a pair waiting 200 steps at each end costs 80400.
 	[Theory]

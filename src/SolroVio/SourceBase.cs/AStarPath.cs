@@ -90,6 +90,10 @@ public class AStarPath
 	public void Clear()
 	{
 		mPath.Clear();
+		mPathLOSStart.Clear();
+		mPathTransitionAt.Clear();
+		mPathWaypointAt.Clear();
+		mCrossedMaps = false;
 	}
 
 	public bool CrossedMaps
