@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using APF;
-using b;
 
 // Plays the host's part: the editor (edit) or the run time (a map picture, a start and a destination).
 public static unsafe class Program
@@ -33,7 +32,7 @@ public static unsafe class Program
 		int size = Module1.GetRunObjectDataSize(null, null);
 		tagRDATA* rdPtr = (tagRDATA*)Zeroed(size);
 		Console.WriteLine("CreateRunObject: " + Module1.CreateRunObject(rdPtr, null, null));
-		PFO world = Module1.GetWorld((c*)*(int*)((IntPtr)rdPtr + 360));
+		PFO world = Module1.GetWorld((WorldHandle*)*(int*)((IntPtr)rdPtr + 360));
 		cPFO cworld = world;
 		world.LandTypes.Add("Grass");
 		world.LandTypes.Add("Wall");

@@ -1,6 +1,6 @@
 #pragma warning disable 1591
 
-namespace b
+namespace APF
 {
 	using System;
 	using WF = System.Windows.Forms;
@@ -18,7 +18,6 @@ namespace b
 	using System.Security.Permissions;
 	using System.Security.Policy;
 	using System.Threading;
-	using APF;
 
 
 	internal unsafe partial class Module1
@@ -40,7 +39,7 @@ namespace b
 		[FixedAddressValueType]
 		internal static uint __exit_list_size_app_domain;
 		[FixedAddressValueType]
-		internal static w appDomainCookie;
+		internal static CookieHandle appDomainCookie;
 		[FixedAddressValueType]
 		internal static delegate*<void>* __onexitbegin_app_domain;
 		[FixedAddressValueType]
@@ -139,8 +138,6 @@ namespace b
 		[SuppressUnmanagedCodeSecurity]
 		public static extern int __FrameUnwindFilter(_EXCEPTION_POINTERS * p0);
 
-		internal static short bh;
-
 		internal static void GetObjInfos(mv * mV, tagEDATA_V1 * edPtr, sbyte * ObjName, sbyte * ObjAuthor, sbyte * ObjCopyright, sbyte * ObjComment, sbyte * ObjHttp)
 		{
 		}
@@ -153,10 +150,10 @@ namespace b
 		internal static int CreateObject(mv * mV, LO * loPtr, tagEDATA_V1 * edPtr)
 		{
 			Boolean ok = ShowSetup(edPtr);
-			uint SV = (uint)(*(int*)((IntPtr)edPtr + 20));
-			if (SV != (uint)0)
+			uint setup = (uint)(*(int*)((IntPtr)edPtr + 20));
+			if (setup != 0)
 			{
-				DestroySetupWrap((SetupWrap *)SV, (uint)1);
+				DestroySetupWrap((SetupWrap *)setup, 1);
 				*(int*)((IntPtr)edPtr + 20) = 0;
 			}
 			if (ok)
@@ -167,16 +164,16 @@ namespace b
 		}
 		internal static Boolean ShowSetup(tagEDATA_V1 * edPtr)
 		{
-			SetupWrap * p1 = (SetupWrap *)@new((uint)4);
-			AllocSetupHandle((d *)p1);
-			SetSetup((d *)p1, new SetupForm());
+			SetupWrap * p1 = (SetupWrap *)@new(4);
+			AllocSetupHandle((SetupHandle *)p1);
+			SetSetup((SetupHandle *)p1, new SetupForm());
 			*(int*)((IntPtr)edPtr + 20) = (int)p1;
-			GetSetup((d *)p1).mForm.ShowDialog();
-			return GetSetup((d *)p1).okClicked;
+			GetSetup((SetupHandle *)p1).mForm.ShowDialog();
+			return GetSetup((SetupHandle *)p1).okClicked;
 		}
 		internal static void * DestroySetupWrap(SetupWrap * e, uint i)
 		{
-			FreeSetupHandle((d *)e);
+			FreeSetupHandle((SetupHandle *)e);
 			if ((i & 1U) != 0)
 			{
 				delete((void *)e);
@@ -187,10 +184,10 @@ namespace b
 		internal static int EditObject(mv * mV, OI * oiPtr, LO * loPtr, tagEDATA_V1 * edPtr)
 		{
 			Boolean ok = ShowSetup(edPtr);
-			uint SV = (uint)(*(int*)((IntPtr)edPtr + 20));
-			if (SV != (uint)0)
+			uint setup = (uint)(*(int*)((IntPtr)edPtr + 20));
+			if (setup != 0)
 			{
-				DestroySetupWrap((SetupWrap *)SV, (uint)1);
+				DestroySetupWrap((SetupWrap *)setup, 1);
 				*(int*)((IntPtr)edPtr + 20) = 0;
 			}
 			if (ok)
@@ -404,7 +401,7 @@ namespace b
 		}
 
 		[DebuggerStepThrough]
-		internal static d * AllocSetupHandle(d * e)
+		internal static SetupHandle * AllocSetupHandle(SetupHandle * e)
 		{
 			IntPtr p = (IntPtr)GCHandle.Alloc(null);
 			*(int*)e = (int)p.ToPointer();
@@ -412,7 +409,7 @@ namespace b
 		}
 
 		[DebuggerStepThrough]
-		internal static d * SetSetup(d * e, SetupForm t)
+		internal static SetupHandle * SetSetup(SetupHandle * e, SetupForm t)
 		{
 			IntPtr p = (IntPtr)(*(int*)e);
 			GCHandle h = GCHandle.FromIntPtr(p);
@@ -420,7 +417,7 @@ namespace b
 			return e;
 		}
 
-		internal static SetupForm GetSetup(d * e)
+		internal static SetupForm GetSetup(SetupHandle * e)
 		{
 			IntPtr p = (IntPtr)(*(int*)e);
 			GCHandle h = GCHandle.FromIntPtr(p);
@@ -428,7 +425,7 @@ namespace b
 		}
 
 		[DebuggerStepThrough]
-		internal static void FreeSetupHandle(d * e)
+		internal static void FreeSetupHandle(SetupHandle * e)
 		{
 			IntPtr p = (IntPtr)(*(int*)e);
 			GCHandle h = GCHandle.FromIntPtr(p);
@@ -438,24 +435,22 @@ namespace b
 
 		internal static int WorldSaveOK(tagRDATA * rdPtr, int param1, int param2)
 		{
-			Boolean p1 = true;
-			return GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).LastSaveOK == p1 ? 1 : 0;
+			return GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).LastSaveOK ? 1 : 0;
 		}
 
 		internal static int WorldLoadOK(tagRDATA * rdPtr, int param1, int param2)
 		{
-			Boolean p1 = true;
-			return GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).LastLoadOK == p1 ? 1 : 0;
+			return GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).LastLoadOK ? 1 : 0;
 		}
 
 		internal static int UnitSeparateThreadPathFindDone(tagRDATA * rdPtr, int param1, int param2)
 		{
-			if ((short)((short)*(short*)((IntPtr)rdPtr + 124) & (short)2) != (short)0)
+			if ((*(short*)((IntPtr)rdPtr + 124) & 2) != 0)
 			{
 				return 1;
 			}
-			uint SV = (uint)(*(int*)((IntPtr)rdPtr + 364));
-			if (SV != (uint)0 && !GetThread((f *)SV).IsAlive)
+			uint thread = (uint)(*(int*)((IntPtr)rdPtr + 364));
+			if (thread != 0 && !GetThread((ThreadHandle *)thread).IsAlive)
 			{
 				return 1;
 			}
@@ -467,31 +462,31 @@ namespace b
 			ThreadWrap * p2 = (ThreadWrap *)(*(int*)((IntPtr)rdPtr + 364));
 			if (p2 != null)
 			{
-				GetThread((f *)p2).Join();
-				DestroyThreadWrap(p2, (uint)1);
+				GetThread((ThreadHandle *)p2).Join();
+				DestroyThreadWrap(p2, 1);
 				*(int*)((IntPtr)rdPtr + 364) = 0;
 			}
-			PFO world = GetWorld((c *)*(int*)((IntPtr)rdPtr + 360));
+			PFO world = GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360));
 			if (!world.Units.ContainsKey((ushort)param1))
 			{
 				return 0;
 			}
 			Thread t = new Thread(new ThreadStart(new ThreadReady(null, (Unit)world.Units[(ushort)param1], rdPtr).FindPath));
-			ThreadWrap * p1 = (ThreadWrap *)@new((uint)4);
-			SetThread(AllocThreadHandle((f *)p1), t);
+			ThreadWrap * p1 = (ThreadWrap *)@new(4);
+			SetThread(AllocThreadHandle((ThreadHandle *)p1), t);
 			*(int*)((IntPtr)rdPtr + 364) = (int)p1;
 			t.Start();
 			return 1;
 		}
 
-		internal static PFO PeekWorld(c * e)
+		internal static PFO PeekWorld(WorldHandle * e)
 		{
 			IntPtr p = (IntPtr)(*(int*)e);
 			GCHandle h = GCHandle.FromIntPtr(p);
 			return (PFO)h.Target;
 		}
 
-		internal static PFO GetWorld(c * e)
+		internal static PFO GetWorld(WorldHandle * e)
 		{
 			IntPtr p = (IntPtr)(*(int*)e);
 			GCHandle h = GCHandle.FromIntPtr(p);
@@ -499,7 +494,7 @@ namespace b
 		}
 
 		[DebuggerStepThrough]
-		internal static f * AllocThreadHandle(f * e)
+		internal static ThreadHandle * AllocThreadHandle(ThreadHandle * e)
 		{
 			IntPtr p = (IntPtr)GCHandle.Alloc(null);
 			*(int*)e = (int)p.ToPointer();
@@ -507,7 +502,7 @@ namespace b
 		}
 
 		[DebuggerStepThrough]
-		internal static void FreeThreadHandle(f * e)
+		internal static void FreeThreadHandle(ThreadHandle * e)
 		{
 			IntPtr p = (IntPtr)(*(int*)e);
 			GCHandle h = GCHandle.FromIntPtr(p);
@@ -516,7 +511,7 @@ namespace b
 		}
 
 		[DebuggerStepThrough]
-		internal static f * SetThread(f * e, Thread t)
+		internal static ThreadHandle * SetThread(ThreadHandle * e, Thread t)
 		{
 			IntPtr p = (IntPtr)(*(int*)e);
 			GCHandle h = GCHandle.FromIntPtr(p);
@@ -524,7 +519,7 @@ namespace b
 			return e;
 		}
 
-		internal static Thread GetThread(f * e)
+		internal static Thread GetThread(ThreadHandle * e)
 		{
 			IntPtr p = (IntPtr)(*(int*)e);
 			GCHandle h = GCHandle.FromIntPtr(p);
@@ -538,18 +533,18 @@ namespace b
 
 		internal static short CreateRunObject(tagRDATA * rdPtr, tagEDATA_V1 * edPtr, tagCOB * cobPtr)
 		{
-			Wrap * local1;
-			Wrap * p1 = (Wrap *)@new((uint)4);
+			Wrap * worldWrap;
+			Wrap * p1 = (Wrap *)@new(4);
 			bool __leave = false;
 			try
 			{
 				if (p1 != null)
 				{
-					local1 = ds(p1);
+					worldWrap = ConstructWorldWrap(p1);
 				}
 				else
 				{
-					local1 = default(Wrap *);
+					worldWrap = default(Wrap *);
 				}
 				__leave = true;
 			}
@@ -560,66 +555,63 @@ namespace b
 					delete((void *)p1);
 				}
 			}
-			*(int*)((IntPtr)rdPtr + 360) = (int)local1;
-			cPFO mapUnit_1 = GetWorld((c *)local1);
-			GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Profiles.Add((ushort)0, (cProfile)new Profile(ref mapUnit_1, (uint)0, "Profile0"));
-			cPFO mapUnit_2 = GetWorld((c *)*(int*)((IntPtr)rdPtr + 360));
-			GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Units.Add((ushort)0, (cUnit)new Unit(ref mapUnit_2, (int)0, (uint)0, "Unit0"));
+			*(int*)((IntPtr)rdPtr + 360) = (int)worldWrap;
+			cPFO world = GetWorld((WorldHandle *)worldWrap);
+			GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Profiles.Add(0, new Profile(ref world, 0, "Profile0"));
+			GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Units.Add(0, new Unit(ref world, 0, 0, "Unit0"));
 			Size mapSize = default(Size);
-			mapSize.Width = (int)5;
-			mapSize.Height = (int)5;
-			cPFO mapUnit_3 = GetWorld((c *)*(int*)((IntPtr)rdPtr + 360));
-			GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Maps.Add((ushort)0, (cMap)new Map(ref mapUnit_3, (uint)0, mapSize, "Map0", "Grass", 1f));
-			((Profile)GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Profiles[(ushort)0]).LandAffinity(100, false, 1f, new Profile.AllowedDirs("11111111"), "Grass");
-			((Unit)GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Units[(ushort)0]).Start = new PointMap((short)1, (short)1, (ushort)0);
-			((Unit)GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Units[(ushort)0]).Destination = new PointMap((short)89, (short)80, (ushort)0);
-			((Unit)GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Units[(ushort)0]).FindPath(null);
-			((Unit)GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Units[(ushort)0]).FindPath(null);
-			GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Units.Remove((ushort)0);
-			GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Profiles.Remove((ushort)0);
-			GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Maps.Remove((ushort)0);
-			GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).LandTypes.Remove("Grass");
+			mapSize.Width = 5;
+			mapSize.Height = 5;
+			GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Maps.Add(0, new Map(ref world, 0, mapSize, "Map0", "Grass", 1f));
+			((Profile)GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Profiles[0]).LandAffinity(100, false, 1f, new Profile.AllowedDirs("11111111"), "Grass");
+			((Unit)GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Units[0]).Start = new PointMap(1, 1, 0);
+			((Unit)GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Units[0]).Destination = new PointMap(89, 80, 0);
+			((Unit)GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Units[0]).FindPath(null);
+			((Unit)GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Units[0]).FindPath(null);
+			GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Units.Remove(0);
+			GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Profiles.Remove(0);
+			GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Maps.Remove(0);
+			GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).LandTypes.Remove("Grass");
 			return 0;
 		}
 
 		internal static short DestroyRunObject(tagRDATA * rdPtr, int fast)
 		{
-			Boolean p1 = true;
-			uint SV = (uint)(*(int*)((IntPtr)rdPtr + 364));
-			if (SV != (uint)0)
+			uint thread = (uint)(*(int*)((IntPtr)rdPtr + 364));
+			if (thread != 0)
 			{
-				if (GetThread((f *)SV).IsAlive == p1)
+				if (GetThread((ThreadHandle *)thread).IsAlive)
 				{
-					GetThread((f *)*(int*)((IntPtr)rdPtr + 364)).Abort();
-					GetThread((f *)*(int*)((IntPtr)rdPtr + 364)).Join();
+					GetThread((ThreadHandle *)*(int*)((IntPtr)rdPtr + 364)).Abort();
+					GetThread((ThreadHandle *)*(int*)((IntPtr)rdPtr + 364)).Join();
 				}
 			}
-			GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Units.Clear();
-			GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Profiles.Clear();
-			GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Maps.Clear();
-			GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).Transitions.Clear();
-			GetWorld((c *)*(int*)((IntPtr)rdPtr + 360)).StrengthBrushes.Clear();
+			GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Units.Clear();
+			GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Profiles.Clear();
+			GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Maps.Clear();
+			GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Transitions.Clear();
+			GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).StrengthBrushes.Clear();
 			Wrap * p2 = (Wrap *)(*(int*)((IntPtr)rdPtr + 360));
 			if (p2 != null)
 			{
-				DestroyWorldWrap(p2, (uint)1);
+				DestroyWorldWrap(p2, 1);
 			}
 			ThreadWrap * p3 = (ThreadWrap *)(*(int*)((IntPtr)rdPtr + 364));
 			if (p3 != null)
 			{
-				DestroyThreadWrap(p3, (uint)1);
+				DestroyThreadWrap(p3, 1);
 			}
 			return 0;
 		}
-		internal static Wrap * ds(Wrap * e)
+		internal static Wrap * ConstructWorldWrap(Wrap * e)
 		{
-			AllocWorldHandle((c *)e);
-			SetWorld((c *)e, new PFO());
+			AllocWorldHandle((WorldHandle *)e);
+			SetWorld((WorldHandle *)e, new PFO());
 			return e;
 		}
 		internal static void * DestroyWorldWrap(Wrap * e, uint i)
 		{
-			FreeWorldHandle((c *)e);
+			FreeWorldHandle((WorldHandle *)e);
 			if ((i & 1U) != 0)
 			{
 				delete((void *)e);
@@ -628,7 +620,7 @@ namespace b
 		}
 		internal static void * DestroyThreadWrap(ThreadWrap * e, uint i)
 		{
-			FreeThreadHandle((f *)e);
+			FreeThreadHandle((ThreadHandle *)e);
 			if ((i & 1U) != 0)
 			{
 				delete((void *)e);
@@ -696,7 +688,7 @@ namespace b
 		}
 
 		[DebuggerStepThrough]
-		internal static c * AllocWorldHandle(c * e)
+		internal static WorldHandle * AllocWorldHandle(WorldHandle * e)
 		{
 			IntPtr p = (IntPtr)GCHandle.Alloc(null);
 			*(int*)e = (int)p.ToPointer();
@@ -704,7 +696,7 @@ namespace b
 		}
 
 		[DebuggerStepThrough]
-		internal static void FreeWorldHandle(c * e)
+		internal static void FreeWorldHandle(WorldHandle * e)
 		{
 			IntPtr p = (IntPtr)(*(int*)e);
 			GCHandle h = GCHandle.FromIntPtr(p);
@@ -713,7 +705,7 @@ namespace b
 		}
 
 		[DebuggerStepThrough]
-		internal static c * SetWorld(c * e, PFO t)
+		internal static WorldHandle * SetWorld(WorldHandle * e, PFO t)
 		{
 			IntPtr p = (IntPtr)(*(int*)e);
 			GCHandle h = GCHandle.FromIntPtr(p);
@@ -736,7 +728,7 @@ namespace b
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static Boolean NeedsInitialization()
 		{
-			return ec() && !cq || ed() && !cs && __native_startup_state == __enative_startup_state.__uninitialized;
+			return DefaultDomainHasPerProcess() && !defaultDomainInitializedPerProcess || DefaultDomainHasNative() && !defaultDomainInitializedNative && __native_startup_state == __enative_startup_state.__uninitialized;
 		}
 
 		internal static void ResetAppDomainInitialized()
@@ -776,14 +768,14 @@ namespace b
 
 		internal static void InitializeDefaultDomain(LanguageSupport * e)
 		{
-			SetMessage((r *)e, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-			ef();
+			SetMessage((MessageHandle *)e, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+			DefaultDomainInitialize();
 		}
 
 		[DebuggerStepThrough]
 		internal static void RegisterUnloadEvents(LanguageSupport * e)
 		{
-			SetMessage((r *)e, "The C++ module failed to load during registration for the unload events.\n");
+			SetMessage((MessageHandle *)e, "The C++ module failed to load during registration for the unload events.\n");
 			RegisterModuleUninitializer(new EventHandler(DomainUnload));
 		}
 
@@ -795,14 +787,14 @@ namespace b
 		internal static int ExitCallback(void * cookie)
 		{
 			_exit_callback();
-			cq = false;
-			if (cw)
+			defaultDomainInitializedPerProcess = false;
+			if (defaultDomainInitializedNativeFromCCTOR)
 			{
 				_cexit();
 				__native_startup_state = __enative_startup_state.__uninitialized;
-				cw = false;
+				defaultDomainInitializedNativeFromCCTOR = false;
 			}
-			cs = false;
+			defaultDomainInitializedNative = false;
 			return 0;
 		}
 
@@ -814,11 +806,11 @@ namespace b
 			{
 				if (Interlocked.Exchange(ref uninitializeStarted, 1) == 0)
 				{
-					Boolean p1 = Interlocked.Decrement(ref ct) == 0;
+					Boolean lastDomain = Interlocked.Decrement(ref defaultDomainCount) == 0;
 					_app_exit_callback();
-					if (p1)
+					if (lastDomain)
 					{
-						ew();
+						DefaultDomainUninitialize();
 					}
 				}
 			}
@@ -830,16 +822,16 @@ namespace b
 		{
 			try
 			{
-				Boolean p1 = Interlocked.Decrement(ref ct) == 0;
+				Boolean lastDomain = Interlocked.Decrement(ref defaultDomainCount) == 0;
 				RunAppExitCallback();
-				if (p1)
+				if (lastDomain)
 				{
-					ew();
+					DefaultDomainUninitialize();
 				}
 			}
-			catch (Exception local1)
+			catch (Exception exception)
 			{
-				ThrowNestedModuleLoadException(innerException, local1);
+				ThrowNestedModuleLoadException(innerException, exception);
 			}
 			catch
 			{
@@ -855,25 +847,25 @@ namespace b
 			System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
-				SetMessage((r *)e, "The C++ module failed to load.\n");
+				SetMessage((MessageHandle *)e, "The C++ module failed to load.\n");
 				System.Runtime.CompilerServices.RuntimeHelpers.PrepareConstrainedRegions();
 				try
 				{
 				}
 				finally
 				{
-					Interlocked.Increment(ref ct);
+					Interlocked.Increment(ref defaultDomainCount);
 					_DoneDecInits = true;
 				}
-				et(e);
+				InitializeLanguageSupport(e);
 			}
-			catch (Exception local1)
+			catch (Exception exception)
 			{
 				if (_DoneDecInits)
 				{
-					Cleanup(e, local1);
+					Cleanup(e, exception);
 				}
-				ThrowModuleLoadException(GetMessageText((r *)e), local1);
+				ThrowModuleLoadException(GetMessageText((MessageHandle *)e), exception);
 			}
 			catch
 			{
@@ -881,23 +873,23 @@ namespace b
 				{
 					Cleanup(e, null);
 				}
-				ThrowModuleLoadException(GetMessageText((r *)e), (Exception)null);
+				ThrowModuleLoadException(GetMessageText((MessageHandle *)e), (Exception)null);
 			}
 		}
 
 		internal static LanguageSupport * ConstructLanguageSupport(LanguageSupport * e)
 		{
-			AllocMessageHandle((r *)e);
+			AllocMessageHandle((MessageHandle *)e);
 			return e;
 		}
 
 		internal static void DestructLanguageSupport(LanguageSupport * e)
 		{
-			FreeMessageHandle((r *)e);
+			FreeMessageHandle((MessageHandle *)e);
 		}
 
 		[DebuggerStepThrough]
-		internal static r * AllocMessageHandle(r * e)
+		internal static MessageHandle * AllocMessageHandle(MessageHandle * e)
 		{
 			IntPtr p = (IntPtr)GCHandle.Alloc(null);
 			*(int*)e = (int)p.ToPointer();
@@ -905,7 +897,7 @@ namespace b
 		}
 
 		[DebuggerStepThrough]
-		internal static void FreeMessageHandle(r * e)
+		internal static void FreeMessageHandle(MessageHandle * e)
 		{
 			IntPtr p = (IntPtr)(*(int*)e);
 			GCHandle h = GCHandle.FromIntPtr(p);
@@ -914,7 +906,7 @@ namespace b
 		}
 
 		[DebuggerStepThrough]
-		internal static r * SetMessage(r * e, String t)
+		internal static MessageHandle * SetMessage(MessageHandle * e, String t)
 		{
 			IntPtr p = (IntPtr)(*(int*)e);
 			GCHandle h = GCHandle.FromIntPtr(p);
@@ -922,7 +914,7 @@ namespace b
 			return e;
 		}
 
-		internal static String GetMessageText(r * e)
+		internal static String GetMessageText(MessageHandle * e)
 		{
 			IntPtr p = (IntPtr)(*(int*)e);
 			GCHandle h = GCHandle.FromIntPtr(p);
@@ -931,18 +923,18 @@ namespace b
 
 		internal static void RegisterAppDomainExit()
 		{
-			_atexit_m_appdomain((delegate*<void>)(&fj));
+			_atexit_m_appdomain((delegate*<void>)(&AppDomainExitCallback));
 		}
 
 		[DebuggerStepThrough]
 		[return: MarshalAs(UnmanagedType.U1)]
 		internal static Boolean EnsureAppDomainReady()
 		{
-			if (!fh())
+			if (!AppDomainReady())
 			{
-				fg();
+				InitializeAppDomain();
 			}
-			return fh();
+			return AppDomainReady();
 		}
 
 		[DebuggerStepThrough]
@@ -952,9 +944,9 @@ namespace b
 			if (EnsureAppDomainReady())
 			{
 				IntPtr p = Marshal.AllocHGlobal(128);
-				de = (delegate*<void>*)p.ToPointer();
-				dd = de;
-				dc = (uint)32;
+				__onexitbegin_m = (delegate*<void>*)p.ToPointer();
+				__onexitend_m = __onexitbegin_m;
+				__exit_list_size = 32;
 				result = 1;
 			}
 			return result;
@@ -968,18 +960,18 @@ namespace b
 				IntPtr p = Marshal.AllocHGlobal(128);
 				__onexitbegin_app_domain = (delegate*<void>*)p.ToPointer();
 				__onexitend_app_domain = __onexitbegin_app_domain;
-				__exit_list_size_app_domain = (uint)32;
+				__exit_list_size_app_domain = 32;
 			}
 			return 1;
 		}
 
 		[DebuggerStepThrough]
-		internal static ValueType GetHandleValue(w * e)
+		internal static ValueType GetHandleValue(CookieHandle * e)
 		{
-			uint SV = (uint)(*(int*)e);
-			if (SV != (uint)0)
+			uint handle = (uint)(*(int*)e);
+			if (handle != 0)
 			{
-				IntPtr p = new IntPtr(SV);
+				IntPtr p = new IntPtr(handle);
 				return (ValueType)GCHandle.FromIntPtr(p);
 			}
 			return null;
@@ -1002,6 +994,6 @@ namespace b
 		}
 	}
 
-}  // namespace b
+}  // namespace APF
 
 #pragma warning restore 1591

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using b;
 
 [Serializable()]
 public class Node : object, ICloneable
@@ -198,12 +197,12 @@ public class Node : object, ICloneable
 
     public short LastUncleanTransit()
     {
-        Module1.bh = Convert.ToInt16(mPathfinding.Count - 1);
-        while (Module1.bh >= 0)
+        short transit = Convert.ToInt16(mPathfinding.Count - 1);
+        while (transit >= 0)
         {
-            if (mPathfinding[Module1.bh].State != eState.Clean)
-                return Module1.bh;
-            Module1.bh = (short)(Module1.bh - 1);
+            if (mPathfinding[transit].State != eState.Clean)
+                return transit;
+            transit = (short)(transit - 1);
         }
         return 0;
     }

@@ -1,7 +1,7 @@
 // Stand-in for the C++/CLI runtime's module start-up that Module1 (decompiled from a C++/CLI module)
 // refers to: its state enums, its language-support record, its GCHandle records and the members the
 // start-up reads. No job runs through the start-up here; these only let Module1 compile and load.
-namespace b
+namespace APF
 {
 	using System;
 
@@ -26,39 +26,39 @@ namespace b
 
 	internal struct LanguageSupport
 	{
-		internal r message;
+		internal MessageHandle message;
 	}
 
 	internal sealed class ThisModule { }
 
 	// one int each, holding a GCHandle (see Module1.AllocWorldHandle)
-	internal struct c { internal int handle; }
-	internal struct d { internal int handle; }
-	internal struct f { internal int handle; }
-	internal struct r { internal int handle; }
-	internal struct w { internal int handle; }
+	internal struct WorldHandle { internal int handle; }
+	internal struct SetupHandle { internal int handle; }
+	internal struct ThreadHandle { internal int handle; }
+	internal struct MessageHandle { internal int handle; }
+	internal struct CookieHandle { internal int handle; }
 
 	internal unsafe partial class Module1
 	{
 		internal static uint __native_dllmain_reason = uint.MaxValue;
 		internal static uint __native_vcclrit_reason = uint.MaxValue;
 		internal static __enative_startup_state __native_startup_state;
-		internal static bool cq;
-		internal static bool cs;
-		internal static bool cw;
-		internal static int ct;
-		internal static uint dc;
-		internal static delegate*<void>* dd;
-		internal static delegate*<void>* de;
+		internal static bool defaultDomainInitializedPerProcess;
+		internal static bool defaultDomainInitializedNative;
+		internal static bool defaultDomainInitializedNativeFromCCTOR;
+		internal static int defaultDomainCount;
+		internal static uint __exit_list_size;
+		internal static delegate*<void>* __onexitend_m;
+		internal static delegate*<void>* __onexitbegin_m;
 
-		internal static bool ec() { return false; }
-		internal static bool ed() { return false; }
-		internal static void ef() { }
-		internal static void et(LanguageSupport * e) { }
-		internal static void ew() { }
-		internal static void fg() { }
-		internal static bool fh() { return true; }
-		internal static void fj() { }
+		internal static bool DefaultDomainHasPerProcess() { return false; }
+		internal static bool DefaultDomainHasNative() { return false; }
+		internal static void DefaultDomainInitialize() { }
+		internal static void InitializeLanguageSupport(LanguageSupport * e) { }
+		internal static void DefaultDomainUninitialize() { }
+		internal static void InitializeAppDomain() { }
+		internal static bool AppDomainReady() { return true; }
+		internal static void AppDomainExitCallback() { }
 		internal static void _app_exit_callback() { }
 		internal static void _exit_callback() { }
 		internal static void _atexit_m_appdomain(delegate*<void> p0) { }

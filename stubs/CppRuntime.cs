@@ -2,7 +2,7 @@
 // CreateRunObject and the Destroy...Wrap functions. Module1 keeps the pointers that new hands out
 // in the host's 32-bit slots, so this hands out memory below 2 GiB: an anonymous mmap of libc with
 // a low address hint, tried upwards (wrapping round) until the kernel gives the hinted place.
-namespace b
+namespace APF
 {
 	using System;
 	using System.Runtime.InteropServices;

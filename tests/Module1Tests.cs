@@ -1,6 +1,5 @@
 using System;
 using APF;
-using b;
 using Xunit;
 
 public unsafe class Module1Tests

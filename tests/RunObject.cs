@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using APF;
-using b;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -24,7 +23,7 @@ public unsafe sealed class RunObject : IDisposable
 
 	public PFO World
 	{
-		get { return Module1.GetWorld((c*)*(int*)((IntPtr)rdPtr + 360)); }
+		get { return Module1.GetWorld((WorldHandle*)*(int*)((IntPtr)rdPtr + 360)); }
 	}
 
 	public void Dispose()

@@ -5,7 +5,6 @@ using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using APF;
-using b;
 using Xunit;
 
 public unsafe class SaveLoadTests

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using b;
+using APF;
 using Xunit;
 
 public unsafe class SetupTests

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Threading;
 using APF;
-using b;
 using Xunit;
 
 public unsafe class ThreadTests
@@ -40,7 +39,7 @@ public unsafe class ThreadTests
 		Worlds.Paint(run.World, 0, 190, 190, 191, 200, "Wall");
 		Worlds.AddUnit(run.World, 0, 0, new Point(1, 1), new Point(195, 195));
 		Assert.Equal(1, Module1.UnitSeparateThreadPathFind(run.rdPtr, 0, 0));
-		Thread search = Module1.GetThread((f*)*(int*)((IntPtr)run.rdPtr + 364));
+		Thread search = Module1.GetThread((ThreadHandle*)*(int*)((IntPtr)run.rdPtr + 364));
 		run.Dispose();
 		Assert.False(search.IsAlive);
 	}
