@@ -25,7 +25,7 @@ public sealed class AStar
     private static short blockerCount;
     private static bool hasLengthyBlocker;
     private static short nodeLandValue;
-    private static short largestO;
+    private static short largestCount;
     private static short largestKey;
     private static short largestIndex;
     private static short tLandValue;
@@ -34,14 +34,14 @@ public sealed class AStar
     private static short tWidth;
     private static short tHeight;
     private static int tCounter;
-    private static Point pointProvoker;
+    private static Point moveToPoint;
     private static short blockingCount;
-    private static short yesEmpty;
-    private static int newmap;
+    private static short clearCount;
+    private static int pathG;
     private static int tDist;
     private static int tPTwo;
-    private static int strayDog;
-    private static int sand;
+    private static int joinedDistance;
+    private static int joinedToEndDistance;
 
     private static float CalculatedWeight(ref byte lWeight, ref float lStrength, ref float lStrengthModifier)
     {
@@ -302,7 +302,7 @@ public sealed class AStar
                     }
                     else
                     {
-                        largestO = 0;
+                        largestCount = 0;
                         largestKey = 0;
                         if (largestKey < foundLandTypes.Count)
                         {
@@ -310,10 +310,10 @@ public sealed class AStar
                             {
                                 if (foundLandTypes.Keys[largestKey] != -1)
                                 {
-                                    if (foundLandTypes.Values[largestKey] > largestO)
+                                    if (foundLandTypes.Values[largestKey] > largestCount)
                                     {
                                         largestIndex = largestKey;
-                                        largestO = foundLandTypes.Values[largestKey];
+                                        largestCount = foundLandTypes.Values[largestKey];
                                     }
                                 }
                                 largestKey += 1;
@@ -619,8 +619,8 @@ public sealed class AStar
     {
         if (lWraps == true)
         {
-            Point wrapperd = BestWrapDestination(A, destination, lMapSize);
-            return (int)(((Math.Abs(wrapperd.Y - A.Y) + Math.Abs(wrapperd.X - A.X)) * (lastG * (double)2.2f) + lastG) * (pRatio * 7d + 1d));
+            Point wrappedDestination = BestWrapDestination(A, destination, lMapSize);
+            return (int)(((Math.Abs(wrappedDestination.Y - A.Y) + Math.Abs(wrappedDestination.X - A.X)) * (lastG * (double)2.2f) + lastG) * (pRatio * 7d + 1d));
         }
         return (int)(((Math.Abs(destination.X - A.X) + Math.Abs(destination.Y - A.Y)) * (lastG * (double)2.2f) + lastG) * (pRatio * 7d + 1d));
     }
@@ -628,42 +628,42 @@ public sealed class AStar
     private static int DifferentDirectionCost(ref PointMap lStart, ref byte lInitialDir, ref Node lFrom, ref PointMap lMoveTo, ref sbyte lCost, ref float pRatio, ref short lCurrentTransit, float extraCost)
     {
 
-        pointProvoker.X = lMoveTo.X;
-        pointProvoker.Y = lMoveTo.Y;
+        moveToPoint.X = lMoveTo.X;
+        moveToPoint.Y = lMoveTo.Y;
 
         if (Math.Abs(lFrom.LocationSquare.X - lMoveTo.X) > 1)
         {
             if (lFrom.LocationSquare.X > lMoveTo.X)
             {
-                pointProvoker.X = lFrom.LocationSquare.X + 1;
+                moveToPoint.X = lFrom.LocationSquare.X + 1;
             }
             else
             {
-                pointProvoker.X = lFrom.LocationSquare.X - 1;
+                moveToPoint.X = lFrom.LocationSquare.X - 1;
             }
         }
         if (Math.Abs(lFrom.LocationSquare.Y - lMoveTo.Y) > 1)
         {
             if (lFrom.LocationSquare.Y > lMoveTo.Y)
             {
-                pointProvoker.Y = lFrom.LocationSquare.Y + 1;
+                moveToPoint.Y = lFrom.LocationSquare.Y + 1;
             }
             else
             {
-                pointProvoker.Y = lFrom.LocationSquare.Y - 1;
+                moveToPoint.Y = lFrom.LocationSquare.Y - 1;
             }
         }
         if (lFrom.LocationSquare != lStart)
         {
-            if (lFrom.GetParentSquare(lCurrentTransit).CPointMap.CPoint == pointProvoker)
+            if (lFrom.GetParentSquare(lCurrentTransit).CPointMap.CPoint == moveToPoint)
             {
                 return (int)(lCost * 4d * (extraCost * (1 / 128d)) * (pRatio + 1d));
             }
             else
             {
-                int pp = lFrom.GetParentSquare(lCurrentTransit).X - lFrom.LocationSquare.X - lFrom.LocationSquare.X;
-                int ll = lFrom.GetParentSquare(lCurrentTransit).Y - lFrom.LocationSquare.Y - lFrom.LocationSquare.Y;
-                return (int)(Convert.ToSingle(Math.Abs(pointProvoker.Y + ll) + Math.Abs(pointProvoker.X + pp)) * (extraCost * (1 / 128d)) * (lCost * 4d) * (pRatio + 1d));
+                int turnX = lFrom.GetParentSquare(lCurrentTransit).X - lFrom.LocationSquare.X - lFrom.LocationSquare.X;
+                int turnY = lFrom.GetParentSquare(lCurrentTransit).Y - lFrom.LocationSquare.Y - lFrom.LocationSquare.Y;
+                return (int)(Convert.ToSingle(Math.Abs(moveToPoint.Y + turnY) + Math.Abs(moveToPoint.X + turnX)) * (extraCost * (1 / 128d)) * (lCost * 4d) * (pRatio + 1d));
             }
         }
         else
@@ -673,10 +673,10 @@ public sealed class AStar
                 case 0: // first step... irrelevant just return the total % distance
                     return (int)((pRatio + 1d) * (extraCost * (1 / 128d)));
                 case 1: // N
-                    switch (pointProvoker.X - lFrom.LocationSquare.X)
+                    switch (moveToPoint.X - lFrom.LocationSquare.X)
                     {
                         case -1: // point is WEST
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 3d * (pRatio + 1d));
                                 case 0: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 4d * (pRatio + 1d));
@@ -684,14 +684,14 @@ public sealed class AStar
                             }
                             break;
                         case 0: // same column
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 2d * (pRatio + 1d));
                                 case 1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 2d * (pRatio + 1d));
                             }
                             break;
                         case 1: // east
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * (pRatio + 1d));
                                 case 0: return (int)((pRatio + 1d) * (extraCost * (1 / 128d)) * lCost);
@@ -701,10 +701,10 @@ public sealed class AStar
                     }
                     break;
                 case 2: // NE
-                    switch (pointProvoker.X - lFrom.LocationSquare.X)
+                    switch (moveToPoint.X - lFrom.LocationSquare.X)
                     {
                         case -1: // point is WEST
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 2d * (pRatio + 1d));
                                 case 0: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 3d * (pRatio + 1d));
@@ -712,14 +712,14 @@ public sealed class AStar
                             }
                             break;
                         case 0: // same column
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * (pRatio + 1d));
                                 case 1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 3d * (pRatio + 1d));
                             }
                             break;
                         case 1: // east
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(Math.Max((sbyte)-1, Math.Min((sbyte)1, lCost)) * ((double)pRatio * extraCost));
                                 case 0: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * (pRatio + 1d));
@@ -729,10 +729,10 @@ public sealed class AStar
                     }
                     break;
                 case 3: // E
-                    switch (pointProvoker.X - lFrom.LocationSquare.X)
+                    switch (moveToPoint.X - lFrom.LocationSquare.X)
                     {
                         case -1: // point is west
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * (pRatio + 1d));
                                 case 0: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 2d * (pRatio + 1d));
@@ -740,14 +740,14 @@ public sealed class AStar
                             }
                             break;
                         case 0: // same column
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(Math.Max((sbyte)-1, Math.Min((sbyte)1, lCost)) * ((double)pRatio * extraCost));
                                 case 1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 4d * (pRatio + 1d));
                             }
                             break;
                         case 1: // east
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * (pRatio + 1d));
                                 case 0: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 2d * (pRatio + 1d));
@@ -757,10 +757,10 @@ public sealed class AStar
                     }
                     break;
                 case 4: // SE
-                    switch (pointProvoker.X - lFrom.LocationSquare.X)
+                    switch (moveToPoint.X - lFrom.LocationSquare.X)
                     {
                         case -1: // point is west
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(Math.Max((sbyte)-1, Math.Min((sbyte)1, lCost)) * ((double)pRatio * extraCost));
                                 case 0: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * (pRatio + 1d));
@@ -768,14 +768,14 @@ public sealed class AStar
                             }
                             break;
                         case 0: // same column
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * (pRatio + 1d));
                                 case 1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 3d * (pRatio + 1d));
                             }
                             break;
                         case 1: // east
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 2d * (pRatio + 1d));
                                 case 0: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 3d * (pRatio + 1d));
@@ -785,10 +785,10 @@ public sealed class AStar
                     }
                     break;
                 case 5: // S
-                    switch (pointProvoker.X - lFrom.LocationSquare.X)
+                    switch (moveToPoint.X - lFrom.LocationSquare.X)
                     {
                         case -1: // point is west
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * (pRatio + 1d));
                                 case 0: return (int)(Math.Max((sbyte)-1, Math.Min((sbyte)1, lCost)) * ((double)pRatio * extraCost));
@@ -796,14 +796,14 @@ public sealed class AStar
                             }
                             break;
                         case 0: // same column
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 2d * (pRatio + 1d));
                                 case 1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 2d * (pRatio + 1d));
                             }
                             break;
                         case 1: // east
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 3d * (pRatio + 1d));
                                 case 0: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 4d * (pRatio + 1d));
@@ -813,10 +813,10 @@ public sealed class AStar
                     }
                     break;
                 case 6: // SW
-                    switch (pointProvoker.X - lFrom.LocationSquare.X)
+                    switch (moveToPoint.X - lFrom.LocationSquare.X)
                     {
                         case -1: // point is west
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 2d * (pRatio + 1d));
                                 case 0: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * (pRatio + 1d));
@@ -824,14 +824,14 @@ public sealed class AStar
                             }
                             break;
                         case 0: // same column
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 3d * (pRatio + 1d));
                                 case 1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * (pRatio + 1d));
                             }
                             break;
                         case 1: // east
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 4d * (pRatio + 1d));
                                 case 0: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 3d * (pRatio + 1d));
@@ -841,10 +841,10 @@ public sealed class AStar
                     }
                     break;
                 case 7: // W
-                    switch (pointProvoker.X - lFrom.LocationSquare.X)
+                    switch (moveToPoint.X - lFrom.LocationSquare.X)
                     {
                         case -1: // point is west
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 3d * (pRatio + 1d));
                                 case 0: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 2d * (pRatio + 1d));
@@ -852,14 +852,14 @@ public sealed class AStar
                             }
                             break;
                         case 0: // same column
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 4d * (pRatio + 1d));
                                 case 1: return (int)(Math.Max((sbyte)-1, Math.Min((sbyte)1, lCost)) * ((double)pRatio * extraCost));
                             }
                             break;
                         case 1: // east
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 3d * (pRatio + 1d));
                                 case 0: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 2d * (pRatio + 1d));
@@ -869,10 +869,10 @@ public sealed class AStar
                     }
                     break;
                 case 8: // NW
-                    switch (pointProvoker.X - lFrom.LocationSquare.X)
+                    switch (moveToPoint.X - lFrom.LocationSquare.X)
                     {
                         case -1: // point is west
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 4d * (pRatio + 1d));
                                 case 0: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 3d * (pRatio + 1d));
@@ -880,14 +880,14 @@ public sealed class AStar
                             }
                             break;
                         case 0: // same column
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 3d * (pRatio + 1d));
                                 case 1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * (pRatio + 1d));
                             }
                             break;
                         case 1: // east
-                            switch (pointProvoker.Y - lFrom.LocationSquare.Y)
+                            switch (moveToPoint.Y - lFrom.LocationSquare.Y)
                             {
                                 case -1: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * 2d * (pRatio + 1d));
                                 case 0: return (int)(lCost * 4d * (extraCost * (1 / 128d)) * (pRatio + 1d));
@@ -930,7 +930,7 @@ public sealed class AStar
         }
         bool isClear = false;
         blockingCount = 0;
-        yesEmpty = 0;
+        clearCount = 0;
         short loop;
 
         if (includeUnits == true)
@@ -941,7 +941,7 @@ public sealed class AStar
                 {
                     if (currentUnit.SelfObstacle.LandType == -1)
                     {
-                        if (blockingCount == 0 && (yesEmpty == 0))
+                        if (blockingCount == 0 && (clearCount == 0))
                         {
                             isClear = true;
                             //If no unit with a land type is found -1 land types are clear.
@@ -956,7 +956,7 @@ public sealed class AStar
                         }
                         else
                         {
-                            yesEmpty = (short)(yesEmpty + 1);
+                            clearCount = (short)(clearCount + 1);
                         }
                     }
                 }
@@ -967,7 +967,7 @@ public sealed class AStar
                 {
                     if (currentUnit.PathedObstacle.LandType == -1)
                     {
-                        if (blockingCount == 0 && (yesEmpty == 0))
+                        if (blockingCount == 0 && (clearCount == 0))
                         {
                             isClear = true;
                         }
@@ -981,7 +981,7 @@ public sealed class AStar
                         }
                         else
                         {
-                            yesEmpty = (short)(yesEmpty + 1);
+                            clearCount = (short)(clearCount + 1);
                         }
                     }
                 }
@@ -1006,9 +1006,9 @@ public sealed class AStar
         {
             loop = 0;
         }
-        if (yesEmpty > 0 || loop == 1)
+        if (clearCount > 0 || loop == 1)
         {
-            if (blockingCount >= yesEmpty)
+            if (blockingCount >= clearCount)
             {
                 here.SightAtIsCached = true;
                 here.CachedSightAt = false;
@@ -1032,7 +1032,7 @@ public sealed class AStar
         }
     }
 
-    public static PointMap SightFailsAt(ref PointMap A, ref PointMap B, ref bool[] lMySightObstacles, ref Rectangle lSizeNOffset, ref cUnit lhMyUnit, ref Profile.eLOSFailing LOSFailMode, bool includeUnits, bool resetCache)
+    public static PointMap SightFailsAt(ref PointMap A, ref PointMap B, ref bool[] lMySightObstacles, ref Rectangle lSizeNOffset, ref cUnit lMyUnit, ref Profile.eLOSFailing LOSFailMode, bool includeUnits, bool resetCache)
     {
         PointMap start = (PointMap)A.Clone();
         start.X = Convert.ToInt16(lSizeNOffset.X + A.X);
@@ -1080,7 +1080,7 @@ public sealed class AStar
             while (fromX != B.X)
             {
                 short sightY = Convert.ToInt16(start.Y + v);
-                if (!SightAt(ref fromX, ref sightY, ref lMySightObstacles, ref tMap, ref lhMyUnit, includeUnits, resetCache))
+                if (!SightAt(ref fromX, ref sightY, ref lMySightObstacles, ref tMap, ref lMyUnit, includeUnits, resetCache))
                 {
                     if (LOSFailMode == Profile.eLOSFailing.OneStep)
                     {
@@ -1118,7 +1118,7 @@ public sealed class AStar
             while (fromY != B.Y)
             {
                 short sightX = Convert.ToInt16(start.X + v);
-                if (!SightAt(ref sightX, ref fromY, ref lMySightObstacles, ref tMap, ref lhMyUnit, includeUnits, resetCache))
+                if (!SightAt(ref sightX, ref fromY, ref lMySightObstacles, ref tMap, ref lMyUnit, includeUnits, resetCache))
                 {
                     if (LOSFailMode == Profile.eLOSFailing.OneStep)
                     {
@@ -1157,30 +1157,30 @@ public sealed class AStar
             {
                 pTwo = -1;
             }
-            short fromU = start.X;
-            while (fromU != B.X)
+            short fromX = start.X;
+            while (fromX != B.X)
             {
                 short sightY = Convert.ToInt16(start.Y + v);
-                if (!SightAt(ref fromU, ref sightY, ref lMySightObstacles, ref tMap, ref lhMyUnit, includeUnits, resetCache))
+                if (!SightAt(ref fromX, ref sightY, ref lMySightObstacles, ref tMap, ref lMyUnit, includeUnits, resetCache))
                 {
                     if (LOSFailMode == Profile.eLOSFailing.OneStep)
                     {
                         start.Y = Convert.ToInt16(start.Y + v);
                         //returns the last point to sight it from 
-                        start.X = fromU;
+                        start.X = fromX;
                     }
                     else
                     {
-                        if (fromU != start.X && v != 0)
+                        if (fromX != start.X && v != 0)
                         {
                             start.Y = Convert.ToInt16(start.Y + v - pTwo);
-                            start.X = Convert.ToInt16(fromU - pOne);
+                            start.X = Convert.ToInt16(fromX - pOne);
                         }
                     }
                     return start;
                 }
                 v = v + pTwo;
-                fromU = (short)(Convert.ToInt16(pOne) + fromU);
+                fromX = (short)(Convert.ToInt16(pOne) + fromX);
             }
         }
         return B;
@@ -1234,18 +1234,18 @@ public sealed class AStar
             B2 = ((Map)mPFO.Maps[lPath.Item(Convert.ToInt16(lPath.Count - 1)).MapKey]).NodeAt(lPath.Item(Convert.ToInt16(lPath.Count - 1)));
             if (B2.LocationSquare == B.Location)
             {
-                newmap = B2.GetG(B2.LastUncleanTransit());
-                Map dbm = (Map)mPFO.Maps[lPath.Item(Convert.ToInt16(lPath.Count - 1)).MapKey];
-                CleanMap(ref dbm, ref tNoKeys);
+                pathG = B2.GetG(B2.LastUncleanTransit());
+                Map tPathEndMap = (Map)mPFO.Maps[lPath.Item(Convert.ToInt16(lPath.Count - 1)).MapKey];
+                CleanMap(ref tPathEndMap, ref tNoKeys);
                 pathsTried.Clear();
                 A.IsCached.Add(B);
-                A.Cache.Add((ushort)Math.Min(ushort.MaxValue, newmap));
-                return (ushort)Math.Min(ushort.MaxValue, newmap);
+                A.Cache.Add((ushort)Math.Min(ushort.MaxValue, pathG));
+                return (ushort)Math.Min(ushort.MaxValue, pathG);
             }
             else if (A.FakeWaypoint == true)
             {
-                Map dbm = (Map)mPFO.Maps[lPath.Item(Convert.ToInt16(lPath.Count - 1)).MapKey];
-                CleanMap(ref dbm, ref tNoKeys);
+                Map tPathEndMap = (Map)mPFO.Maps[lPath.Item(Convert.ToInt16(lPath.Count - 1)).MapKey];
+                CleanMap(ref tPathEndMap, ref tNoKeys);
                 pathsTried.Clear();
                 A.IsCached.Add(B);
                 A.Cache.Add(ushort.MaxValue);
@@ -1253,19 +1253,19 @@ public sealed class AStar
             }
             else if (lPath.Count > 1 && B.FakeWaypoint == true)
             {
-                newmap = B2.GetG(B2.LastUncleanTransit()) + B2.GetH(B2.LastUncleanTransit());
-                Map dbm = (Map)mPFO.Maps[lPath.Item(Convert.ToInt16(lPath.Count - 1)).MapKey];
-                CleanMap(ref dbm, ref tNoKeys);
+                pathG = B2.GetG(B2.LastUncleanTransit()) + B2.GetH(B2.LastUncleanTransit());
+                Map tPathEndMap = (Map)mPFO.Maps[lPath.Item(Convert.ToInt16(lPath.Count - 1)).MapKey];
+                CleanMap(ref tPathEndMap, ref tNoKeys);
                 pathsTried.Clear();
                 A.IsCached.Add(B);
-                A.Cache.Add((ushort)Math.Min(ushort.MaxValue, newmap));
-                return (ushort)Math.Min(ushort.MaxValue, newmap);
+                A.Cache.Add((ushort)Math.Min(ushort.MaxValue, pathG));
+                return (ushort)Math.Min(ushort.MaxValue, pathG);
             }
             else
             {
                 //This means that it could not path to the primary waypoint from the second fake waypoint.
-                Map dbm = (Map)mPFO.Maps[lPath.Item(Convert.ToInt16(lPath.Count - 1)).MapKey];
-                CleanMap(ref dbm, ref tNoKeys);
+                Map tPathEndMap = (Map)mPFO.Maps[lPath.Item(Convert.ToInt16(lPath.Count - 1)).MapKey];
+                CleanMap(ref tPathEndMap, ref tNoKeys);
                 pathsTried.Clear();
                 A.IsCached.Add(B);
                 A.Cache.Add(ushort.MaxValue);
@@ -1323,8 +1323,8 @@ public sealed class AStar
             }
             var tSolutionsForwards = new List<List<Transition>>();
             var tSolutionsReturn = new List<List<Transition>>();
-            List<int> tHex = new List<int>();
-            int plus = tFakeBestG;
+            List<int> tSolutionDistances = new List<int>();
+            int tBestDistance = tFakeBestG;
             int tFakeBestKey = -1;
             foreach (Transition localTransA in mPFO.Transitions.Values)
             {
@@ -1364,29 +1364,29 @@ public sealed class AStar
                                         tSolutionsForwards[tSolutionsForwards.Count - 1].Add(tB);
                                         if (tA.Location.MapKey == tF1.Location.MapKey)
                                         {
-                                            cMap tMapDetermine4 = mPFO.Maps[tF1.Location.MapKey];
-                                            tMapA = CChild(ref tMapDetermine4);
+                                            cMap tMapDetermineA = mPFO.Maps[tF1.Location.MapKey];
+                                            tMapA = CChild(ref tMapDetermineA);
                                             ushort tKeyA = guaranteedProfile.Key;
-                                            Size dbg = tMapA.GetSize();
-                                            int flashRepelent = TransitionDistance(ref tF1, ref tA, ref lDiagonalTraveller, ref lWrap, ref dbg, lGuaranteed, ref tKeyA, ref lUnit) + TransitionSteps(ref tB, ref lGuaranteed);
-                                            tDist = TransitionSteps(ref tA, ref lGuaranteed) + flashRepelent;
-                                            if (tDist < plus)
+                                            Size tSizeA = tMapA.GetSize();
+                                            int tStartPart = TransitionDistance(ref tF1, ref tA, ref lDiagonalTraveller, ref lWrap, ref tSizeA, lGuaranteed, ref tKeyA, ref lUnit) + TransitionSteps(ref tB, ref lGuaranteed);
+                                            tDist = TransitionSteps(ref tA, ref lGuaranteed) + tStartPart;
+                                            if (tDist < tBestDistance)
                                             {
                                                 tSolutionsReturn.Add(new List<Transition>());
                                                 tSolutionsReturn[tSolutionsReturn.Count - 1].Add(tA);
                                                 tSolutionsReturn[tSolutionsReturn.Count - 1].Add(tB);
-                                                tHex.Add(tDist);
+                                                tSolutionDistances.Add(tDist);
                                                 if (tB.Location.MapKey == tF2.Location.MapKey)
                                                 {
-                                                    cMap tMapDetermine5 = mPFO.Maps[tF2.Location.MapKey];
-                                                    tMapA = CChild(ref tMapDetermine5);
+                                                    cMap tMapDetermineB = mPFO.Maps[tF2.Location.MapKey];
+                                                    tMapA = CChild(ref tMapDetermineB);
                                                     ushort tKeyB = guaranteedProfile.Key;
-                                                    Size lboosh = tMapA.GetSize();
-                                                    tPTwo = TransitionDistance(ref tB, ref tF2, ref lDiagonalTraveller, ref lWrap, ref lboosh, lGuaranteed, ref tKeyB, ref lUnit) + tDist;
-                                                    if (tPTwo < plus)
+                                                    Size tSizeB = tMapA.GetSize();
+                                                    tPTwo = TransitionDistance(ref tB, ref tF2, ref lDiagonalTraveller, ref lWrap, ref tSizeB, lGuaranteed, ref tKeyB, ref lUnit) + tDist;
+                                                    if (tPTwo < tBestDistance)
                                                     {
-                                                        plus = tPTwo;
-                                                        tFakeBestKey = tHex.Count - 1;
+                                                        tBestDistance = tPTwo;
+                                                        tFakeBestKey = tSolutionDistances.Count - 1;
                                                     }
                                                 }
                                             }
@@ -1413,33 +1413,33 @@ public sealed class AStar
                             {
                                 cMap tMapDetermineG = mPFO.Maps[tSolutionsForwards[x][0].Location.MapKey];
                                 tMapA = CChild(ref tMapDetermineG);
-                                strayDog = tHex[y];
+                                joinedDistance = tSolutionDistances[y];
                                 ushort tKeyG = guaranteedProfile.Key;
                                 Size tSizeG = tMapA.GetSize();
                                 Transition tForwardStart = tSolutionsForwards[x][0];
                                 Transition tReturnEnd = tSolutionsReturn[y][tSolutionsReturn[y].Count - 1];
                                 Transition tForwardEnd = tSolutionsForwards[x][1];
-                                int bat = TransitionDistance(ref tReturnEnd, ref tForwardStart, ref lDiagonalTraveller, ref lWrap, ref tSizeG, lGuaranteed, ref tKeyG, ref lUnit) + TransitionSteps(ref tForwardEnd, ref lGuaranteed);
-                                strayDog = TransitionSteps(ref tForwardStart, ref lGuaranteed) + bat + strayDog;
-                                if (strayDog < plus)
+                                int tJoinPart = TransitionDistance(ref tReturnEnd, ref tForwardStart, ref lDiagonalTraveller, ref lWrap, ref tSizeG, lGuaranteed, ref tKeyG, ref lUnit) + TransitionSteps(ref tForwardEnd, ref lGuaranteed);
+                                joinedDistance = TransitionSteps(ref tForwardStart, ref lGuaranteed) + tJoinPart + joinedDistance;
+                                if (joinedDistance < tBestDistance)
                                 {
                                     tSolutionsReturn.Add(new List<Transition>());
                                     tSolutionsReturn[tSolutionsReturn.Count - 1].AddRange(tSolutionsReturn[y]);
                                     tSolutionsReturn[tSolutionsReturn.Count - 1].AddRange(tSolutionsForwards[x]);
-                                    tHex.Add(strayDog);
+                                    tSolutionDistances.Add(joinedDistance);
                                     var r = tSolutionsReturn[tSolutionsReturn.Count - 1];
                                     if (r[r.Count - 1].Location.MapKey == tF2.Location.MapKey)
                                     {
                                         cMap tMapDetermineO = mPFO.Maps[tF2.Location.MapKey];
                                         tMapA = CChild(ref tMapDetermineO);
                                         ushort tKeyO = guaranteedProfile.Key;
-                                        Size er = tMapA.GetSize();
+                                        Size tSizeO = tMapA.GetSize();
                                         var trans = r[r.Count - 1];
-                                        sand = tHex[tHex.Count - 1] + TransitionDistance(ref trans, ref tF2, ref lDiagonalTraveller, ref lWrap, ref er, lGuaranteed, ref tKeyO, ref lUnit);
-                                        if (sand < plus)
+                                        joinedToEndDistance = tSolutionDistances[tSolutionDistances.Count - 1] + TransitionDistance(ref trans, ref tF2, ref lDiagonalTraveller, ref lWrap, ref tSizeO, lGuaranteed, ref tKeyO, ref lUnit);
+                                        if (joinedToEndDistance < tBestDistance)
                                         {
-                                            plus = sand;
-                                            tFakeBestKey = tHex.Count - 1;
+                                            tBestDistance = joinedToEndDistance;
+                                            tFakeBestKey = tSolutionDistances.Count - 1;
                                         }
                                     }
                                 }
@@ -1664,18 +1664,18 @@ public sealed class AStar
         Profile.AllowedDirs[] tLandAllowedDirections = new Profile.AllowedDirs[mPFO.LandTypes.Count];
         if (Result.FailedReason.NoProfileLoaded == false && Result.FailedReason.StartingOutOfRange == false && Result.FailedReason.NoStart == false)
         {
-            short landis = 0;
+            short tLandIndex = 0;
             if (0 <= Convert.ToInt16(mPFO.LandTypes.Count - 1))
             {
                 do
                 {
-                    tLandAffinitys[landis] = tProfile.GetLandWeight(mPFO.LandTypes[landis]);
-                    tLandSightsCollection[landis] = tProfile.GetLandSightObstacle(mPFO.LandTypes[landis]);
+                    tLandAffinitys[tLandIndex] = tProfile.GetLandWeight(mPFO.LandTypes[tLandIndex]);
+                    tLandSightsCollection[tLandIndex] = tProfile.GetLandSightObstacle(mPFO.LandTypes[tLandIndex]);
                     //build a store for land strength modifiers this way I wont need to reference a cProfile
-                    tLandStrengthModifiers[landis] = tProfile.GetStrengthModifier(mPFO.LandTypes[landis]);
-                    tLandAllowedDirections[landis] = tProfile.GetAllowedDirections(mPFO.LandTypes[landis]);
-                    landis = (short)(landis + 1);
-                } while (!(landis > Convert.ToInt16(mPFO.LandTypes.Count - 1)));
+                    tLandStrengthModifiers[tLandIndex] = tProfile.GetStrengthModifier(mPFO.LandTypes[tLandIndex]);
+                    tLandAllowedDirections[tLandIndex] = tProfile.GetAllowedDirections(mPFO.LandTypes[tLandIndex]);
+                    tLandIndex = (short)(tLandIndex + 1);
+                } while (!(tLandIndex > Convert.ToInt16(mPFO.LandTypes.Count - 1)));
             }
 
             bool includeUnitsInitialWeight;
@@ -1900,8 +1900,8 @@ public sealed class AStar
 
                         for (int tOpenCount = 0; tOpenCount < tOpen[tOpen.Length - 1].Count; tOpenCount++)
                         {
-                            var numberthingy = tStartMap.NodeAt(tempNode.Value);
-                            int tNewDist = numberthingy.GetG(tTransit) + numberthingy.GetH(tTransit);
+                            var tOpenNode = tStartMap.NodeAt(tempNode.Value);
+                            int tNewDist = tOpenNode.GetG(tTransit) + tOpenNode.GetH(tTransit);
                             if (tNewDist < totalStep)
                             {
                                 totalStep = tNewDist;
@@ -2046,10 +2046,10 @@ public sealed class AStar
                             Node thisNode;
                             if (tProfile.Wrap == true)
                             {
-                                Point newPointThingy = new Point();
-                                newPointThingy.X = Current.LocationSquare.X + loopX1;
-                                newPointThingy.Y = Current.LocationSquare.Y + loopY1;
-                                thisNode = tStartMap.NodeAt(ConvertWrapCoordinates(newPointThingy, tStartMap.GetSize()));
+                                Point tNextPoint = new Point();
+                                tNextPoint.X = Current.LocationSquare.X + loopX1;
+                                tNextPoint.Y = Current.LocationSquare.Y + loopY1;
+                                thisNode = tStartMap.NodeAt(ConvertWrapCoordinates(tNextPoint, tStartMap.GetSize()));
                             }
                             else
                             {
@@ -2106,8 +2106,8 @@ public sealed class AStar
                                     float tNodeRatio = tProfile.BestPathRatio;
                                     Point tNodeDestination = lDestination.CPoint;
                                     Point tNodePoint = thisNode.LocationSquare.CPoint;
-                                    float tRatioMan = stepCost / tStepFactor;
-                                    thisNode.SetH(tTransit, Heuristic(ref tNodePoint, ref tNodeDestination, ref tNodeRatio, ref tNodeWraps, ref tNodeMapSize, tRatioMan));
+                                    float tSquareWeight = stepCost / tStepFactor;
+                                    thisNode.SetH(tTransit, Heuristic(ref tNodePoint, ref tNodeDestination, ref tNodeRatio, ref tNodeWraps, ref tNodeMapSize, tSquareWeight));
                                     thisNode.GetParentSquare(tTransit).LoadPointMap(ref Current.LocationSquare, ref tTransit);
                                     thisNode.SetState(tTransit, Node.eState.Open);
                                     tOpen[tOpen.Length - 1].AddLast(thisNode.LocationSquare);
@@ -2116,7 +2116,7 @@ public sealed class AStar
                                         float tTurnRatio = tProfile.BestPathRatio;
                                         sbyte tTurningCost = tProfile.TurningCost;
                                         byte tInitialDir = tProfile.InitialDir;
-                                        int turnCost = DifferentDirectionCost(ref lStart, ref tInitialDir, ref Current, ref thisNode.LocationSquare, ref tTurningCost, ref tTurnRatio, ref tTransit, tRatioMan);
+                                        int turnCost = DifferentDirectionCost(ref lStart, ref tInitialDir, ref Current, ref thisNode.LocationSquare, ref tTurningCost, ref tTurnRatio, ref tTransit, tSquareWeight);
                                         thisNode.SetG(tTransit, thisNode.GetG(tTransit) + turnCost);
                                         thisNode.LastLoneDirtyG = (short)(thisNode.LastLoneDirtyG + (short)turnCost);
                                     }
