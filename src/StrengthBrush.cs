@@ -99,8 +99,8 @@ public sealed partial class StrengthBrush : cStrengthBrush
     {
         double nRes;
         short nRedValue;
-        Color nmPixel = mBitmap.GetPixel(Convert.ToInt32(((mBitmap.Width - 1) * xPercent)), Convert.ToInt32(((mBitmap.Height - 1) * yPercent)));
-        nRedValue = nmPixel.R;
+        Color nPixel = mBitmap.GetPixel(Convert.ToInt32(((mBitmap.Width - 1) * xPercent)), Convert.ToInt32(((mBitmap.Height - 1) * yPercent)));
+        nRedValue = nPixel.R;
         nRes = nRedValue / 255d;
         return Convert.ToSingle((1d - nRes) * weakestStrength + (strongestStrength * nRes));
     }

@@ -24,7 +24,7 @@ public abstract class cMap : object
         set;
     }
     public abstract System.Drawing.Size GetSize();
-    public abstract void SetSize(string p0, float p1, System.Drawing.Size p2);
-    public abstract void ExportPNG(string p0, System.Collections.Generic.List<System.Drawing.Color> p1, float p2);
-    public abstract void ImportPNG(string p0, System.Collections.Generic.SortedList<short, System.Drawing.Color> p1, float p2);
+    public abstract void SetSize(string newSpaceLandType, float newSpaceLandStrength, System.Drawing.Size value);
+    public abstract void ExportPNG(string fileName, System.Collections.Generic.List<System.Drawing.Color> landTypeColours, float fullStrength);
+    public abstract void ImportPNG(string fileName, System.Collections.Generic.SortedList<short, System.Drawing.Color> landTypeColours, float fullStrength);
 }

@@ -41,9 +41,9 @@ public abstract class cPFO : object
         set;
     }
 
-    public abstract short MapKeyByName(string p0);
-    public abstract short ProfileKeyByName(string p0);
-    public abstract short UnitKeyByName(string p0);
-    public abstract short TransitionKeyByName(string p0);
-    public abstract short StrengthBrushKeyByName(string p0);
+    public abstract short MapKeyByName(string mapName);
+    public abstract short ProfileKeyByName(string profileName);
+    public abstract short UnitKeyByName(string unitName);
+    public abstract short TransitionKeyByName(string transitionName);
+    public abstract short StrengthBrushKeyByName(string strengthBrushName);
 }

@@ -120,7 +120,7 @@ public abstract class cUnit : object
             set;
         }
         public abstract void CacheStrengths();
-        public abstract float GetStrengthAt(ref short p0, ref short p1, ref cMap p2);
+        public abstract float GetStrengthAt(ref short x, ref short y, ref cMap map);
     }
 
     [Serializable()]
