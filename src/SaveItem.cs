@@ -98,67 +98,67 @@ namespace APF
 		{
 			this.mResetUnits = new List<ushort>();
 			Node node = null;
-			int num2 = 0;
+			int mapIndex = 0;
 			if (0 < lAllMaps.Count)
 			{
 				do
 				{
-					System.Drawing.Size size = lAllMaps.Values[num2].GetSize();
+					System.Drawing.Size size = lAllMaps.Values[mapIndex].GetSize();
 					short y = 0;
 					if (0 <= Convert.ToInt16(size.Height - 1))
 					{
 						do
 						{
 							short x = 0;
-							size = lAllMaps.Values[num2].GetSize();
+							size = lAllMaps.Values[mapIndex].GetSize();
 							if (0 <= Convert.ToInt16(size.Width - 1))
 							{
 								do
 								{
-									node = lAllMaps.Values[num2].NodeAt(x, y);
-									short num;
-									short num3 = num = 0;
+									node = lAllMaps.Values[mapIndex].NodeAt(x, y);
+									short unitIndex = 0;
+									short pathIndex;
 									if (0 <= Convert.ToInt16(node.UnitObstaclesHere.Count - 1))
 									{
 										do
 										{
-											if (!this.mResetUnits.Contains(node.UnitObstaclesHere[(int)num].Key))
+											if (!this.mResetUnits.Contains(node.UnitObstaclesHere[unitIndex].Key))
 											{
-												this.mResetUnits.Add(node.UnitObstaclesHere[(int)num].Key);
-												node.UnitObstaclesHere[(int)num].SetUnitObstaclesAndPathObstacles(true);
+												this.mResetUnits.Add(node.UnitObstaclesHere[unitIndex].Key);
+												node.UnitObstaclesHere[unitIndex].SetUnitObstaclesAndPathObstacles(true);
 											}
-											num = checked((short)(num + 1));
+											unitIndex = checked((short)(unitIndex + 1));
 										}
-										while (num <= Convert.ToInt16(node.UnitObstaclesHere.Count - 1));
+										while (unitIndex <= Convert.ToInt16(node.UnitObstaclesHere.Count - 1));
 									}
-									num3 = 0;
+									pathIndex = 0;
 									if (0 <= Convert.ToInt16(node.PathObstaclesHere.Count - 1))
 									{
 										do
 										{
-											if (!this.mResetUnits.Contains(node.PathObstaclesHere[(int)num3].Key))
+											if (!this.mResetUnits.Contains(node.PathObstaclesHere[pathIndex].Key))
 											{
-												this.mResetUnits.Add(node.PathObstaclesHere[(int)num3].Key);
-												node.PathObstaclesHere[(int)num3].SetUnitObstaclesAndPathObstacles(true);
+												this.mResetUnits.Add(node.PathObstaclesHere[pathIndex].Key);
+												node.PathObstaclesHere[pathIndex].SetUnitObstaclesAndPathObstacles(true);
 											}
-											num3 = checked((short)(num3 + 1));
+											pathIndex = checked((short)(pathIndex + 1));
 										}
-										while (num3 <= Convert.ToInt16(node.PathObstaclesHere.Count - 1));
+										while (pathIndex <= Convert.ToInt16(node.PathObstaclesHere.Count - 1));
 									}
 									x = checked((short)(x + 1));
-									size = lAllMaps.Values[num2].GetSize();
+									size = lAllMaps.Values[mapIndex].GetSize();
 								}
 								while (x <= Convert.ToInt16(size.Width - 1));
 							}
 							y = checked((short)(y + 1));
-							size = lAllMaps.Values[num2].GetSize();
+							size = lAllMaps.Values[mapIndex].GetSize();
 						}
 						while (y <= Convert.ToInt16(size.Height - 1));
 					}
-					lAllMaps.Values[num2].SetPFO = null;
-					num2++;
+					lAllMaps.Values[mapIndex].SetPFO = null;
+					mapIndex++;
 				}
-				while (num2 < lAllMaps.Count);
+				while (mapIndex < lAllMaps.Count);
 			}
 			this.mItem = lAllMaps;
 			this.mLandTypes = lLandTypes;
@@ -181,34 +181,34 @@ namespace APF
 						do
 						{
 							Node node = lMap.NodeAt(x, y);
-							short num;
-							short num2 = num = 0;
+							short unitIndex = 0;
+							short pathIndex;
 							if (0 <= Convert.ToInt16(node.UnitObstaclesHere.Count - 1))
 							{
 								do
 								{
-									if (!this.mResetUnits.Contains(node.UnitObstaclesHere[(int)num].Key))
+									if (!this.mResetUnits.Contains(node.UnitObstaclesHere[unitIndex].Key))
 									{
-										this.mResetUnits.Add(node.UnitObstaclesHere[(int)num].Key);
-										node.UnitObstaclesHere[(int)num].SetUnitObstaclesAndPathObstacles(true);
+										this.mResetUnits.Add(node.UnitObstaclesHere[unitIndex].Key);
+										node.UnitObstaclesHere[unitIndex].SetUnitObstaclesAndPathObstacles(true);
 									}
-									num = checked((short)(num + 1));
+									unitIndex = checked((short)(unitIndex + 1));
 								}
-								while (num <= Convert.ToInt16(node.UnitObstaclesHere.Count - 1));
+								while (unitIndex <= Convert.ToInt16(node.UnitObstaclesHere.Count - 1));
 							}
-							num2 = 0;
+							pathIndex = 0;
 							if (0 <= Convert.ToInt16(node.PathObstaclesHere.Count - 1))
 							{
 								do
 								{
-									if (!this.mResetUnits.Contains(node.PathObstaclesHere[(int)num2].Key))
+									if (!this.mResetUnits.Contains(node.PathObstaclesHere[pathIndex].Key))
 									{
-										this.mResetUnits.Add(node.PathObstaclesHere[(int)num2].Key);
-										node.PathObstaclesHere[(int)num2].SetUnitObstaclesAndPathObstacles(true);
+										this.mResetUnits.Add(node.PathObstaclesHere[pathIndex].Key);
+										node.PathObstaclesHere[pathIndex].SetUnitObstaclesAndPathObstacles(true);
 									}
-									num2 = checked((short)(num2 + 1));
+									pathIndex = checked((short)(pathIndex + 1));
 								}
-								while (num2 <= Convert.ToInt16(node.PathObstaclesHere.Count - 1));
+								while (pathIndex <= Convert.ToInt16(node.PathObstaclesHere.Count - 1));
 							}
 							x = checked((short)(x + 1));
 							size = lMap.GetSize();
