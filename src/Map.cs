@@ -237,10 +237,9 @@ namespace APF
                             if ((x >= 0) & (x <= (mSize.Width - 1)))
                             {
                                 //a reversed zone reads its gradient mirrored within the zone
-                                Color pixel2 =bm.GetPixel(u == -1 ? zoneToFill.Left + zoneToFill.Right - 1 - x : x, v == -1 ? zoneToFill.Top + zoneToFill.Bottom - 1 - y : y);
                                 Color pixel =bm.GetPixel(u == -1 ? zoneToFill.Left + zoneToFill.Right - 1 - x : x, v == -1 ? zoneToFill.Top + zoneToFill.Bottom - 1 - y : y);
                                 double Mutual = (1 - (pixel.B / 255d)) * Weakest;
-                                StrengthToSet = Convert.ToSingle((pixel2.B / 255d) * Strongest + Mutual);
+                                StrengthToSet = Convert.ToSingle((pixel.B / 255d) * Strongest + Mutual);
                                 if ((StrengthToSet >= MinThreshold) & (StrengthToSet <= MaxThreshold))
                                 {
                                     if (!OnlyChangeStrength)
@@ -287,10 +286,9 @@ namespace APF
                         {
                             if ((x >= 0) & (x <= (mSize.Width - 1)))
                             {
-                                Color pixel2 = bm.GetPixel(x, y);
                                 Color pixel = bm.GetPixel(x, y);
                                 double mutual = (1 - (pixel.B / 255d)) * Weakest;
-                                StrengthToSet = Convert.ToSingle((pixel2.B / 255d) * Strongest + mutual);
+                                StrengthToSet = Convert.ToSingle((pixel.B / 255d) * Strongest + mutual);
                                 if ((StrengthToSet >= MinThreshold) & (StrengthToSet <= MaxThreshold))
                                 {
                                     if (!OnlyChangeStrength)
@@ -338,10 +336,9 @@ namespace APF
                         {
                             if ((x >= 0) & (x <= (mSize.Width - 1)))
                             {
-                                Color pixel2 = bm.GetPixel(x, y);
                                 Color pixel = bm.GetPixel(x, y);
                                 double Mutual = (1 - (pixel.B / 255d)) * Weakest;
-                                StrengthToSet = Convert.ToSingle((pixel2.B / 255d) * Strongest + Mutual);
+                                StrengthToSet = Convert.ToSingle((pixel.B / 255d) * Strongest + Mutual);
                                 if ((StrengthToSet >= MinThreshold) & (StrengthToSet <= MaxThreshold))
                                 {
                                     if (!OnlyChangeStrength)
