@@ -160,52 +160,51 @@ public class AStarPath
 	{
 		get
 		{
-			bool T = true;
-			if (mFailReason.NoStart == T)
+			if (mFailReason.NoStart == true)
 			{
 				return false;
 			}
-			if (mFailReason.NoDestination == T)
+			if (mFailReason.NoDestination == true)
 			{
 				return false;
 			}
-			if (mFailReason.NoProfileLoaded == T)
+			if (mFailReason.NoProfileLoaded == true)
 			{
 				return false;
 			}
-			if (mFailReason.StartingObstacle == T)
+			if (mFailReason.StartingObstacle == true)
 			{
 				return false;
 			}
-			if (mFailReason.StartingOutOfRange == T)
+			if (mFailReason.StartingOutOfRange == true)
 			{
 				return false;
 			}
-			if (mFailReason.ForcedMaxStepsExceeded == T)
+			if (mFailReason.ForcedMaxStepsExceeded == true)
 			{
 				return false;
 			}
-			if (mFailReason.ForcedPercentOfDirectDistanceExceeded == T)
+			if (mFailReason.ForcedPercentOfDirectDistanceExceeded == true)
 			{
 				return false;
 			}
-			if (mFailReason.ForcedPercentOfMapAreaSearchedExceeded == T)
+			if (mFailReason.ForcedPercentOfMapAreaSearchedExceeded == true)
 			{
 				return false;
 			}
-			if (mFailReason.ForcedNoLineOfSight == T)
+			if (mFailReason.ForcedNoLineOfSight == true)
 			{
 				return false;
 			}
-			if (mFailReason.PathNotFound == T)
+			if (mFailReason.PathNotFound == true)
 			{
 				return false;
 			}
-			if (mFailReason.UnknownStartingLandType == T)
+			if (mFailReason.UnknownStartingLandType == true)
 			{
 				return false;
 			}
-			return (mFailReason.Unknown != T);
+			return (mFailReason.Unknown != true);
 		}
 	}
 

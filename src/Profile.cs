@@ -56,9 +56,8 @@ public sealed partial class Profile : cProfile
 
 		public string GetStringEquivalent()
 		{
-			bool T = true;
 			string lStr = "";
-			if (East == T)
+			if (East == true)
 			{
 				lStr = lStr + "1";
 			}
@@ -66,7 +65,7 @@ public sealed partial class Profile : cProfile
 			{
 				lStr = lStr + "0";
 			}
-			if (NorthEast == T)
+			if (NorthEast == true)
 			{
 				lStr = lStr + "1";
 			}
@@ -74,7 +73,7 @@ public sealed partial class Profile : cProfile
 			{
 				lStr = lStr + "0";
 			}
-			if (North == T)
+			if (North == true)
 			{
 				lStr = lStr + "1";
 			}
@@ -82,7 +81,7 @@ public sealed partial class Profile : cProfile
 			{
 				lStr = lStr + "0";
 			}
-			if (NorthWest == T)
+			if (NorthWest == true)
 			{
 				lStr = lStr + "1";
 			}
@@ -90,7 +89,7 @@ public sealed partial class Profile : cProfile
 			{
 				lStr = lStr + "0";
 			}
-			if (West == T)
+			if (West == true)
 			{
 				lStr = lStr + "1";
 			}
@@ -98,7 +97,7 @@ public sealed partial class Profile : cProfile
 			{
 				lStr = lStr + "0";
 			}
-			if (SouthWest == T)
+			if (SouthWest == true)
 			{
 				lStr = lStr + "1";
 			}
@@ -106,7 +105,7 @@ public sealed partial class Profile : cProfile
 			{
 				lStr = lStr + "0";
 			}
-			if (South == T)
+			if (South == true)
 			{
 				lStr = lStr + "1";
 			}
@@ -114,7 +113,7 @@ public sealed partial class Profile : cProfile
 			{
 				lStr = lStr + "0";
 			}
-			if (SouthEast == T)
+			if (SouthEast == true)
 			{
 				lStr = lStr + "1";
 			}
