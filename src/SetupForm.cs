@@ -46,48 +46,36 @@ namespace APF
 			this.startANew = true;
 			this.okButton = new Button();
 			GroupBox groupBox = new GroupBox();
-			Button button = new Button();
-			Button button2 = new Button();
-			Label label = new Label();
-			Label label2 = new Label();
-			System.Drawing.Size size;
-			System.Drawing.Point point;
-			System.Drawing.Size size2;
-			System.Drawing.Point location;
-			System.Drawing.Size size3;
-			System.Drawing.Point location2;
-			System.Drawing.Size size4;
-			System.Drawing.Size size5;
-			Point location9 = new Point(12, 161);
-			this.okButton.Location = location9;
+			Button cancelButton = new Button();
+			Button helpButton = new Button();
+			Label creditLabel = new Label();
+			Label infoLabel = new Label();
+			this.okButton.Location = new Point(12, 161);
 			this.okButton.Name = "okButton";
-			Size size12 = new Size(109, 23);
-			this.okButton.Size = size12;
+			this.okButton.Size = new Size(109, 23);
 			this.okButton.TabIndex = 0;
 			this.okButton.Text = "OK";
 			this.okButton.UseVisualStyleBackColor = true;
 			this.okButton.Click += new EventHandler(this.ok_Clicked);
-			button.Location = new System.Drawing.Point(128, 161);
-			button.Name = "cancelButton";
-			button.Size = new System.Drawing.Size(109, 23);
-			button.Text = "Cancel";
-			button.UseVisualStyleBackColor = true;
-			button.Click += new EventHandler(this.cancel_Clicked);
-			button2.Location = new System.Drawing.Point(244, 161);
-			button2.Name = "helpButton";
-			button2.Size = new System.Drawing.Size(109, 23);
-			button2.Text = "Help";
-			button2.UseVisualStyleBackColor = true;
-			button2.Click += new EventHandler(this.help_Clicked);
+			cancelButton.Location = new System.Drawing.Point(128, 161);
+			cancelButton.Name = "cancelButton";
+			cancelButton.Size = new System.Drawing.Size(109, 23);
+			cancelButton.Text = "Cancel";
+			cancelButton.UseVisualStyleBackColor = true;
+			cancelButton.Click += new EventHandler(this.cancel_Clicked);
+			helpButton.Location = new System.Drawing.Point(244, 161);
+			helpButton.Name = "helpButton";
+			helpButton.Size = new System.Drawing.Size(109, 23);
+			helpButton.Text = "Help";
+			helpButton.UseVisualStyleBackColor = true;
+			helpButton.Click += new EventHandler(this.help_Clicked);
 			this.mForm = new Form();
-			System.Drawing.SizeF sizeF = new System.Drawing.SizeF(6f, 13f);
-			this.mForm.AutoScaleDimensions = sizeF;
+			this.mForm.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
 			this.mForm.AutoScaleMode = AutoScaleMode.Font;
-			size = new Size(365, 196);
-			this.mForm.ClientSize = size;
+			this.mForm.ClientSize = new Size(365, 196);
 			this.mForm.Controls.Add(this.okButton);
-			this.mForm.Controls.Add(button);
-			this.mForm.Controls.Add(button2);
+			this.mForm.Controls.Add(cancelButton);
+			this.mForm.Controls.Add(helpButton);
 			this.mForm.FormBorderStyle = FormBorderStyle.FixedDialog;
 			this.mForm.ControlBox = false;
 			this.mForm.Name = "Form1";
@@ -96,40 +84,31 @@ namespace APF
 			this.mForm.ShowInTaskbar = false;
 			this.mForm.Load += new EventHandler(this.form_Loaded);
 			this.pictureBox1 = new PictureBox();
-			point = new System.Drawing.Point(12, 22);
-			this.pictureBox1.Location = point;
+			this.pictureBox1.Location = new System.Drawing.Point(12, 22);
 			this.pictureBox1.Name = "pictureBox1";
-			size2 = new System.Drawing.Size(63, 63);
-			this.pictureBox1.Size = size2;
+			this.pictureBox1.Size = new System.Drawing.Size(63, 63);
 			this.reflectionPictureBox = new PictureBox();
-			location = new System.Drawing.Point(12, 85);
-			this.reflectionPictureBox.Location = location;
+			this.reflectionPictureBox.Location = new System.Drawing.Point(12, 85);
 			this.reflectionPictureBox.Name = "pictureBox2";
-			size3 = new System.Drawing.Size(63, 63);
-			this.reflectionPictureBox.Size = size3;
+			this.reflectionPictureBox.Size = new System.Drawing.Size(63, 63);
 			this.mForm.Controls.Add(this.pictureBox1);
 			this.mForm.Controls.Add(this.reflectionPictureBox);
 			this.finalBmp = new Bitmap(63, 63);
 			this.reflectionBmp = new Bitmap(63, 63);
-			GroupBox groupBox2 = groupBox;
-			System.Drawing.Size size13 = new System.Drawing.Size(268, 140);
-			groupBox2.Size = size13;
-			location2 = new System.Drawing.Point(84, 12);
-			groupBox.Location = location2;
+			groupBox.Size = new System.Drawing.Size(268, 140);
+			groupBox.Location = new System.Drawing.Point(84, 12);
 			groupBox.Text = "Information";
 			groupBox.Name = "groupBox1";
 			this.mForm.Controls.Add(groupBox);
-			label2.Location = new System.Drawing.Point(6, 16);
-			label2.Name = "infoLabel";
-			size4 = new System.Drawing.Size(250, 47);
-			label2.Size = size4;
-			label2.Text = "The Advanced Path Finding object uses the A* path finding algorithm to find paths on a Map as a Unit using a Profile.";
-			groupBox.Controls.Add(label2);
-			label.Location = new System.Drawing.Point(6, 73);
-			label.Name = "creditLabel";
-			size5 = new System.Drawing.Size(257, 63);
-			label.Size = size5;
-			label.Text = string.Concat(new string[]
+			infoLabel.Location = new System.Drawing.Point(6, 16);
+			infoLabel.Name = "infoLabel";
+			infoLabel.Size = new System.Drawing.Size(250, 47);
+			infoLabel.Text = "The Advanced Path Finding object uses the A* path finding algorithm to find paths on a Map as a Unit using a Profile.";
+			groupBox.Controls.Add(infoLabel);
+			creditLabel.Location = new System.Drawing.Point(6, 73);
+			creditLabel.Name = "creditLabel";
+			creditLabel.Size = new System.Drawing.Size(257, 63);
+			creditLabel.Text = string.Concat(new string[]
 			{
 				"Requires .NET 2.0 Framework",
 				Environment.NewLine,
@@ -139,7 +118,7 @@ namespace APF
 				Environment.NewLine,
 				"Copyright © 2007 Jane Doe"
 			});
-			groupBox.Controls.Add(label);
+			groupBox.Controls.Add(creditLabel);
 			this.ttimer = new Timer();
 			this.ttimer.Tick += new EventHandler(this.timer_Tick);
 			this.ttimer.Interval = 100;
@@ -150,24 +129,15 @@ namespace APF
 		{
 			this.grid = new Bitmap(63, 63);
 			Graphics graphics = Graphics.FromImage(this.grid);
-			Color white = Color.White;
-			graphics.Clear(white);
+			graphics.Clear(Color.White);
 			Rectangle rect = new Rectangle(0, 0, 63, 63);
-			Color lightGray = Color.LightGray;
-			Color gray = Color.Gray;
-			LinearGradientBrush linearGradientBrush = new LinearGradientBrush(rect, gray, lightGray, 0f);
+			LinearGradientBrush linearGradientBrush = new LinearGradientBrush(rect, Color.Gray, Color.LightGray, 0f);
 			graphics.FillRectangle(linearGradientBrush, 0, 0, 63, 1);
-			Color lightGray2 = Color.LightGray;
-			Color gray2 = Color.Gray;
-			LinearGradientBrush linearGradientBrush2 = new LinearGradientBrush(rect, gray2, lightGray2, 90f);
+			LinearGradientBrush linearGradientBrush2 = new LinearGradientBrush(rect, Color.Gray, Color.LightGray, 90f);
 			graphics.FillRectangle(linearGradientBrush2, 0, 0, 1, 63);
-			Color lightGray3 = Color.LightGray;
-			Color gray3 = Color.Gray;
-			LinearGradientBrush linearGradientBrush3 = new LinearGradientBrush(rect, lightGray3, gray3, 90f);
+			LinearGradientBrush linearGradientBrush3 = new LinearGradientBrush(rect, Color.LightGray, Color.Gray, 90f);
 			graphics.FillRectangle(linearGradientBrush3, 62, 0, 1, 63);
-			Color lightGray4 = Color.LightGray;
-			Color gray4 = Color.Gray;
-			LinearGradientBrush linearGradientBrush4 = new LinearGradientBrush(rect, gray4, lightGray4, 0f);
+			LinearGradientBrush linearGradientBrush4 = new LinearGradientBrush(rect, Color.Gray, Color.LightGray, 0f);
 			graphics.FillRectangle(linearGradientBrush4, 0, 62, 63, 1);
 			graphics.DrawRectangle(Pens.DarkGray, 1, 1, 60, 60);
 			int num = 7;
@@ -185,8 +155,7 @@ namespace APF
 				int num3 = 2;
 				do
 				{
-					Color black = Color.Black;
-					SolidBrush brush = new SolidBrush(Color.FromArgb(random.Next(255), black));
+					SolidBrush brush = new SolidBrush(Color.FromArgb(random.Next(255), Color.Black));
 					graphics.FillRectangle(brush, num2, num3, 5, 5);
 					num3 += 6;
 				}
@@ -241,8 +210,7 @@ namespace APF
 				}
 				this.pathBmpG = Graphics.FromImage(this.pathBmp);
 				this.pathBmpG.FillRectangle(Brushes.Blue, this.startAt.X, this.startAt.Y, 5, 5);
-				Point point = new Point();
-				point = this.startAt;
+				Point point = this.startAt;
 				bool found = false;
 				int num = 0;
 				do
@@ -293,18 +261,10 @@ namespace APF
 				}
 				this.finalBmpG.DrawImage(this.pathBmp, 0, 0, 63, 63);
 				this.finalBmpG.DrawImage(this.ColourOverlay(), 0, 0, 63, 63);
-				Color white = Color.White;
-				Color transparency = Color.FromArgb(0, white);
-				this.finalBmp.SetPixel(0, 0, transparency);
-				Color white2 = Color.White;
-				Color transparency2 = Color.FromArgb(0, white2);
-				this.finalBmp.SetPixel(62, 0, transparency2);
-				Color white3 = Color.White;
-				Color transparency3 = Color.FromArgb(0, white3);
-				this.finalBmp.SetPixel(62, 62, transparency3);
-				Color white4 = Color.White;
-				Color transparency4 = Color.FromArgb(0, white4);
-				this.finalBmp.SetPixel(0, 62, transparency4);
+				this.finalBmp.SetPixel(0, 0, Color.FromArgb(0, Color.White));
+				this.finalBmp.SetPixel(62, 0, Color.FromArgb(0, Color.White));
+				this.finalBmp.SetPixel(62, 62, Color.FromArgb(0, Color.White));
+				this.finalBmp.SetPixel(0, 62, Color.FromArgb(0, Color.White));
 				this.pictureBox1.Image = this.finalBmp;
 				int num2 = 0;
 				do
@@ -336,20 +296,13 @@ namespace APF
 				Graphics graphics = Graphics.FromImage(bitmap);
 				System.Drawing.Drawing2D.ColorBlend colorBlend = new System.Drawing.Drawing2D.ColorBlend();
 				Color[] array = new Color[7];
-				Color pink = Color.Pink;
-				array[0] = pink;
-				Color red = Color.Red;
-				array[1] = red;
-				Color yellow = Color.Yellow;
-				array[2] = yellow;
-				Color green = Color.Green;
-				array[3] = green;
-				Color aqua = Color.Aqua;
-				array[4] = aqua;
-				Color blue = Color.Blue;
-				array[5] = blue;
-				Color purple = Color.Purple;
-				array[6] = purple;
+				array[0] = Color.Pink;
+				array[1] = Color.Red;
+				array[2] = Color.Yellow;
+				array[3] = Color.Green;
+				array[4] = Color.Aqua;
+				array[5] = Color.Blue;
+				array[6] = Color.Purple;
 				colorBlend.Colors = array;
 				colorBlend.Positions = new float[]
 				{
@@ -362,9 +315,7 @@ namespace APF
 					1f
 				};
 				System.Drawing.Rectangle rectangle = new System.Drawing.Rectangle(0, 0, 63, 63);
-				Color white = Color.White;
-				Color black = Color.Black;
-				System.Drawing.Drawing2D.LinearGradientBrush linearGradientBrush = new System.Drawing.Drawing2D.LinearGradientBrush(rectangle, black, white, 220f);
+				System.Drawing.Drawing2D.LinearGradientBrush linearGradientBrush = new System.Drawing.Drawing2D.LinearGradientBrush(rectangle, Color.Black, Color.White, 220f);
 				linearGradientBrush.InterpolationColors = colorBlend;
 				graphics.FillRectangle(linearGradientBrush, rectangle);
 				float[][] array2 = new float[5][];
