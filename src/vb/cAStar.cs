@@ -1633,8 +1633,8 @@ public sealed class AStar
         }
         if (Result.FailedReason.NoStart == false)
         {
-            cMap tStartMap1 = mPFO.Maps[lStart.MapKey];
-            tStartMap = CChild(ref tStartMap1);
+            cMap tStartMapBase = mPFO.Maps[lStart.MapKey];
+            tStartMap = CChild(ref tStartMapBase);
         }
         //Initialise Open
         tOpen = new LinkedList<PointMap>[1];
@@ -2190,10 +2190,9 @@ public sealed class AStar
             short backTo = (short)(tTransit - 1);
             short tRecall = backTo;
             tStartMap.NodeAt(lStart).GetParentSquare(tTransit).LoadPointMap(ref lDestination, ref tRecall);
-            cMap txOtherMap = mPFO.Maps[lDestination.MapKey];
-            tStartMap.NodeAt(lStart).SetG(tTransit, CChild(ref txOtherMap).NodeAt(lDestination).GetG(backTo) + totalSteps * 100);
-            cMap txOtherMap1 = mPFO.Maps[lDestination.MapKey];
-            tStartMap.NodeAt(lStart).SetStepNumber(tTransit, CChild(ref txOtherMap1).NodeAt(lDestination).GetStepNumber(backTo));
+            cMap tOtherMap = mPFO.Maps[lDestination.MapKey];
+            tStartMap.NodeAt(lStart).SetG(tTransit, CChild(ref tOtherMap).NodeAt(lDestination).GetG(backTo) + totalSteps * 100);
+            tStartMap.NodeAt(lStart).SetStepNumber(tTransit, CChild(ref tOtherMap).NodeAt(lDestination).GetStepNumber(backTo));
             if (tTransitions[tReSet].FakeWaypoint == false)
             {
                 tStartMap.NodeAt(lStart).SetStepNumber(tTransit, tStartMap.NodeAt(lStart).GetStepNumber(tTransit) + 1);
