@@ -52,7 +52,7 @@ public sealed class AStar
     private static Point BestWrapDestination(Point from, Point pTo, Size mapSize)
     {
         short tDist;
-        short cDist = 32767;
+        short cDist = short.MaxValue;
         short tWrapX;
         short cWrapX = 0;
         short tWrapY;
@@ -1283,7 +1283,7 @@ public sealed class AStar
         else
         {
             int tDirtyG = ((Map)mPFO.Maps[lTransition.Location.MapKey]).NodeAt(lTransition.Location).LastLoneDirtyG;
-            return (short)Math.Min(32767, lTransition.Steps * tDirtyG);
+            return (short)Math.Min(short.MaxValue, lTransition.Steps * tDirtyG);
         }
     }
 
