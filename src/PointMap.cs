@@ -112,10 +112,15 @@ public class PointMap : object, ICloneable, IEquatable<PointMap>
 
     public bool Equals(PointMap other)
     {
-        if (mMapKey == other.mMapKey && mCPoint.X == other.mCPoint.X && mCPoint.Y == other.mCPoint.Y)
+        if (!ReferenceEquals(other, null) && mMapKey == other.mMapKey && mCPoint.X == other.mCPoint.X && mCPoint.Y == other.mCPoint.Y)
         {
             return true;
         }
         return false;
+    }
+
+    public override int GetHashCode()
+    {
+        return (mMapKey << 16) ^ mCPoint.GetHashCode();
     }
 }

@@ -203,7 +203,7 @@ public sealed partial class Transition : cTransition, IEquatable<Transition>, IC
 	{
 		cPFO mPFO = null;
 		Transition lTransition = new Transition(ref mPFO, Key, "");
-		lTransition.mLocation = (PointMap)mLocation.Clone();
+		lTransition.mLocation = (PointMap)mLocation?.Clone();
 		lTransition.mMode = mMode;
 		lTransition.mSteps = mSteps;
 		lTransition.mAllowedSize = mAllowedSize;
@@ -216,11 +216,11 @@ public sealed partial class Transition : cTransition, IEquatable<Transition>, IC
 	{
 		if (mMode == other.mMode)
 		{
-			if (mLocation.MapKey == other.mLocation.MapKey)
+			if (mLocation?.MapKey == other.mLocation?.MapKey)
 			{
-				if (mLocation.X == other.mLocation.X)
+				if (mLocation?.X == other.mLocation?.X)
 				{
-					if (mLocation.Y == other.mLocation.Y)
+					if (mLocation?.Y == other.mLocation?.Y)
 					{
 						if (mSteps == other.mSteps)
 						{
