@@ -226,7 +226,10 @@ namespace APF
                 
                 LinearGradientBrush lgb = new LinearGradientBrush(zoneToFill, Color.White, Color.Black, Angle);
                 Bitmap bm = new Bitmap(mSize.Width, mSize.Height);
-                Graphics.FromImage(bm).FillRectangle(lgb, zoneToFill);
+                Graphics g = Graphics.FromImage(bm);
+                g.FillRectangle(lgb, zoneToFill);
+                g.Dispose();
+                lgb.Dispose();
 
                 for (y = Convert.ToInt16(pFrom.Y); y * v <= Convert.ToInt16(pTo.Y) * v; y += v)
                 {
@@ -259,6 +262,7 @@ namespace APF
                         }
                     }
                 }
+                bm.Dispose();
             }else if (lGradient == eGradient.Square){
                 DonePaint = true;
 
@@ -276,7 +280,11 @@ namespace APF
                 pgb.SurroundColors = c;
 
                 Bitmap bm = new Bitmap(mSize.Width, mSize.Height);
-                Graphics.FromImage(bm).FillRectangle(pgb, zoneToFill);
+                Graphics g = Graphics.FromImage(bm);
+                g.FillRectangle(pgb, zoneToFill);
+                g.Dispose();
+                pgb.Dispose();
+                gp.Dispose();
 
                 for (y = Convert.ToInt16(pFrom.Y); y * v <= Convert.ToInt16(pTo.Y) * v; y += v)
                 {
@@ -308,6 +316,7 @@ namespace APF
                         }
                     }
                 }
+                bm.Dispose();
             }else if (lGradient == eGradient.Circle){
                 DonePaint = true;
 
@@ -325,8 +334,12 @@ namespace APF
                 pgb.SurroundColors = c;
 
                 Bitmap bm =new Bitmap(mSize.Width, mSize.Height);
-                Graphics.FromImage(bm).Clear(Color.Green);
-                Graphics.FromImage(bm).FillRectangle(pgb, zoneToFill);
+                Graphics g = Graphics.FromImage(bm);
+                g.Clear(Color.Green);
+                g.FillRectangle(pgb, zoneToFill);
+                g.Dispose();
+                pgb.Dispose();
+                gp.Dispose();
 
                 for (y = Convert.ToInt16(pFrom.Y); y * v <= Convert.ToInt16(pTo.Y) * v; y += v)
                 {
@@ -358,6 +371,7 @@ namespace APF
                         }
                     }
                 }
+                bm.Dispose();
             }else if (lGradient == eGradient.Brush){
                 DonePaint = true;
 

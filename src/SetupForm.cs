@@ -127,6 +127,7 @@ namespace APF
 		
 		private Bitmap Grid()
 		{
+			this.grid?.Dispose();
 			this.grid = new Bitmap(63, 63);
 			Graphics graphics = Graphics.FromImage(this.grid);
 			graphics.Clear(Color.White);
@@ -157,12 +158,18 @@ namespace APF
 				{
 					SolidBrush brush = new SolidBrush(Color.FromArgb(random.Next(255), Color.Black));
 					graphics.FillRectangle(brush, num2, num3, 5, 5);
+					brush.Dispose();
 					num3 += 6;
 				}
 				while (num3 <= 60);
 				num2 += 6;
 			}
 			while (num2 <= 60);
+			linearGradientBrush.Dispose();
+			linearGradientBrush2.Dispose();
+			linearGradientBrush3.Dispose();
+			linearGradientBrush4.Dispose();
+			graphics.Dispose();
 			return this.grid;
 		}
 		
@@ -199,6 +206,7 @@ namespace APF
 				if (this.startANew == true)
 				{
 					this.finalBmpG.DrawImage(this.Grid(), 0, 0, 63, 63);
+					this.pathBmp?.Dispose();
 					this.pathBmp = new Bitmap(63, 63);
 					this.startAt.X = random.Next(10) * 6 + 2;
 					this.startAt.Y = random.Next(10) * 6 + 2;
@@ -261,6 +269,8 @@ namespace APF
 				}
 				this.finalBmpG.DrawImage(this.pathBmp, 0, 0, 63, 63);
 				this.finalBmpG.DrawImage(this.ColourOverlay(), 0, 0, 63, 63);
+				this.finalBmpG.Dispose();
+				this.pathBmpG.Dispose();
 				this.finalBmp.SetPixel(0, 0, Color.FromArgb(0, Color.White));
 				this.finalBmp.SetPixel(62, 0, Color.FromArgb(0, Color.White));
 				this.finalBmp.SetPixel(62, 62, Color.FromArgb(0, Color.White));

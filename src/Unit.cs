@@ -277,7 +277,9 @@ namespace APF
                     Graphics g = Graphics.FromImage(bm);
                     if (mGradientStyle == eGradient.Linear)
                     {
-                        g.FillRectangle(new LinearGradientBrush(zone, Color.White, Color.Black, mLinearAngle), zone);
+                        LinearGradientBrush lgb = new LinearGradientBrush(zone, Color.White, Color.Black, mLinearAngle);
+                        g.FillRectangle(lgb, zone);
+                        lgb.Dispose();
                     }
                     else
                     {
@@ -295,7 +297,10 @@ namespace APF
                         pgb.CenterColor = Color.White;
                         pgb.SurroundColors = new[] { Color.Black };
                         g.FillRectangle(pgb, zone);
+                        pgb.Dispose();
+                        gp.Dispose();
                     }
+                    g.Dispose();
                 }
                 for (int x = 0; x < w; x++)
                 {
@@ -320,6 +325,7 @@ namespace APF
                         mCachedStrengths[x, y] = strength;
                     }
                 }
+                bm?.Dispose();
                 mCalledCacheBefore = true;
             }
 
