@@ -586,6 +586,7 @@ namespace APF
 					GetThread((ThreadHandle *)*(int*)((IntPtr)rdPtr + 364)).Join();
 				}
 			}
+			AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).CurrentDomain_AssemblyResolveEventHandler);
 			GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Units.Clear();
 			GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Profiles.Clear();
 			GetWorld((WorldHandle *)*(int*)((IntPtr)rdPtr + 360)).Maps.Clear();
